@@ -1,0 +1,39 @@
+using System;
+using System.Data;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using JalveRel.BugDBObjects;
+
+namespace JalveRel.BugManagerSite
+{
+	/// <summary>
+	/// MyPage の概要の説明です。
+	/// </summary>
+	public partial class MyPage : System.Web.UI.Page
+	{
+		public static void SetPsermission(int userNo, Page targetPage)
+		{
+			// リクエストされている .aspx ページの名前を取得する
+			string path = targetPage.Request.FilePath.ToString();
+			char[] splitter = {'/'};
+			string[] parts = path.Split(splitter);
+			string pageName = parts[parts.Length-1];
+			pageName = pageName.Replace(".aspx", "");
+
+			// 権限情報テーブル取得
+			Permission p = new Permission();
+			DataTable tbl = p.GetPmsDetail(userNo, pageName);
+
+			for(int i=0; i<tbl.Rows.Count; i++)
+			{
+				DataRow row = tbl.Rows[i];
+				// コントロールに対し、権限制限をかける。
+				SetButtonEnabled(targetPage.Controls, row[2].ToString(),
+					int.Parse(row[7].ToString()));
+			}
+		}
+	}
+}
