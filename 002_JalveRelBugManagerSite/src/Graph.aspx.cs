@@ -274,6 +274,44 @@ namespace JalveRel.BugManagerSite {
 
 			return cnt;
 		}
+		//累計バグ数を表示する
+		private void DrawGraph1(Graphics g, Point[] dt)
+		{
+			DrawDataLine(g, dt, Color.Red);
+		}
+
+		//除去バグ数を表示する
+		private void DrawGraph2(Graphics g, ref int closed)
+		{
+			Point[]	tmp = new Point[100];
+			int		sumDays = 0;
+			int		size = GetData2(tmp.Length, tmp, ref sumDays);
+
+			if (size <= 0)
+				return;
+
+			Point[]	dt = new Point[size];
+			Array.Copy(tmp, dt, size);
+			closed = dt[size - 1].Y;
+			DrawDataLine(g, dt, Color.Blue);
+		}
+
+		//原点から各点を結んで描く
+		private void DrawDataLine(Graphics g, Point[] dt, Color color)
+		{
+			Point[]	wpt = new Point[dt.Length + 1];
+
+			wpt[0].X = lMargin;
+			wpt[0].Y = height - bMargin;
+			for (int i = 0; i < dt.Length; i++) {
+				wpt[i + 1].X = Data2Pixel(dt[i].X, this.maxX, width - rMargin - lMargin - xYobi, lMargin);
+				wpt[i + 1].Y = Data2Pixel(dt[i].Y, this.maxY, height - bMargin - tMargin - yYobi, bMargin);
+				wpt[i + 1].Y = height - wpt[i + 1].Y;
+			}
+
+			g.DrawLines(new Pen(color, 2), wpt);
+		}
+
 		//予測バグ数を表示する
 		private void DrawGraph3(Graphics g, GrowthCurve grow)
 		{

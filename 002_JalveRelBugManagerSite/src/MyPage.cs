@@ -35,5 +35,20 @@ namespace JalveRel.BugManagerSite
 					int.Parse(row[7].ToString()));
 			}
 		}
+
+		/// <summary>
+		/// コントロールツリーからIDが一致するコントロールを探し、使用可否を設定する。
+		/// </summary>
+		private static void SetButtonEnabled(ControlCollection controls, string ctrlID, int enabled)
+		{
+			foreach(Control ctrl in controls)
+			{
+				if(ctrl.ID == ctrlID && ctrl is WebControl)
+				{
+					((WebControl)ctrl).Enabled = (enabled != 0);
+				}
+				SetButtonEnabled(ctrl.Controls, ctrlID, enabled);
+			}
+		}
 	}
 }

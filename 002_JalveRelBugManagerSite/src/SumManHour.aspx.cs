@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using JalveRel.BugDBObjects;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -61,6 +62,55 @@ namespace JalveRel.BugManagerSite
 		{
 			dgrdManHour.DataSource = GetManHour(int.Parse(drpKubun.SelectedItem.Value));
 			dgrdManHour.DataBind();
+		}
+
+		/// <summary>
+		/// GetManHour
+		/// 
+		/// 対処日付・プログラム毎に、重要度別の工数と計を並べた表を作る
+		/// </summary>
+		private DataTable GetManHour(int kubun)
+		{
+			Bug bug = new Bug();
+			DataTable src = bug.GetManHour(int.Parse(Session["ProjectID"].ToString()), kubun);
+
+			DataTable tbl = new DataTable();
+			string[] names = {"対処日付", "プログラム", "要望", "小欠陥", "中欠陥", "大欠陥", "重大", "極めて重大", "計"};
+			tbl.Columns.Add(names[0]);
+			tbl.Columns.Add(names[1]);
+			for (int i=2; i < names.Length; i++)
+			{
+				tbl.Columns.Add(names[i], typeof(double));
+			}
+
+			DataRow row = null;
+			foreach (DataRow srcRow in src.Rows)
+			{
+				string program = srcRow["program_name"].ToString();
+				if (program == "")
+				{
+					program = srcRow["program_memo"].ToString();
+				}
+				if (row == null || row[0].ToString() != srcRow["care_date"].ToString() || row[1].ToString() != program)
+				{
+					row = tbl.NewRow();
+					row[0] = srcRow["care_date"];
+					row[1] = program;
+					for (int i=2; i < names.Length; i++)
+					{
+						row[i] = 0;
+					}
+					tbl.Rows.Add(row);
+				}
+				int priority = int.Parse(srcRow["priority_id"].ToString());
+				double manHour = double.Parse(srcRow["man_hour"].ToString());
+				if (priority >= 1 && priority <= 6)
+				{
+					row[priority + 1] = (double)row[priority + 1] + manHour;
+				}
+				row[8] = (double)row[8] + manHour;
+			}
+			return tbl;
 		}
 
 		/// <summary>
