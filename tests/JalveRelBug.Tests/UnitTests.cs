@@ -5,6 +5,9 @@ using JalveRel.BugDBObjects;
 using JalveRel.BugManagerSite;
 using Xunit;
 
+// テストは同じデータベースで max + 1 の採番をするので、並列に走らせない
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JalveRel.Tests
 {
 	// データベースを使わない規則のテスト
