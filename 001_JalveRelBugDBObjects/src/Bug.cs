@@ -857,6 +857,7 @@ namespace JalveRel.BugDBObjects
 					{
 						usrRow[3] = row["finder"]; //名前
 						usrRow[2] = "";
+						usrRow[1] = ""; //ユーザID（空で自動採番）
 						usrRow[5] = 10;
 						usrRow[6] = "0";
 						finderID = user.AddUser(usrRow, trans, connection);
@@ -879,6 +880,7 @@ namespace JalveRel.BugDBObjects
 					{
 						usrRow[3] = row["carer"]; //名前
 						usrRow[2] = "";
+						usrRow[1] = ""; //ユーザID（空で自動採番）
 						usrRow[5] = 10;
 						usrRow[6] = "0";
 						carerID = user.AddUser(usrRow, trans, connection);
@@ -889,6 +891,7 @@ namespace JalveRel.BugDBObjects
 					{
 						usrRow[3] = row["checker"]; //名前
 						usrRow[2] = "";
+						usrRow[1] = ""; //ユーザID（空で自動採番）
 						usrRow[5] = 10;
 						usrRow[6] = "0";
 						checkerID = user.AddUser(usrRow, trans, connection);

@@ -1,0 +1,213 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using JalveRel.BugDBObjects;
+using Xunit;
+
+namespace JalveRel.Tests
+{
+	// サインイン、メニュー、ようこそ、管理ページ（ユーザー・プログラム・プロジェクト・権限）とセッション終了を、
+	// 起動済みのサイトに HTTP で通すテスト。前提のユーザーとプロジェクトはライブラリで作る。
+	public class AdminPagesTests
+	{
+		static AdminPagesTests()
+		{
+			Lib.UseStandIn();
+		}
+
+		static string Uniq(string prefix)
+		{
+			return prefix + Lib.Tag();
+		}
+
+		static SiteClient Admin()
+		{
+			SiteClient c = new SiteClient();
+			c.SignIn("admin", "admin");
+			return c;
+		}
+
+		// DataList の中の入力欄の name（例: dlstUser$ctl03$txtUserID）
+		static string Field(SiteClient c, string id)
+		{
+			return Regex.Match(c.Html, "name=\"([^\"]*\\$" + id + ")\"").Groups[1].Value;
+		}
+
+		static bool SignsIn(string id, int project)
+		{
+			return new SiteClient().SignIn(id, "pw", project.ToString()).Contains("window.parent.left.location.replace(\"Menu.aspx\")");
+		}
+
+		[Fact]
+		public void SignInMenuProjectSwitchAndLogout()
+		{
+			SiteClient c = new SiteClient();
+			Assert.Contains("ユーザーID/パスワード認証に失敗しました。", c.SignIn("admin", "wrong"));
+			Assert.Equal("/Login.aspx", c.Url.AbsolutePath);
+
+			// 管理者はプロジェクトなしでユーザー管理へ。メニューのプログラム管理はプロジェクト管理へ回される。
+			c = Admin();
+			Assert.Equal("/Secret/UserMainte.aspx", c.Url.AbsolutePath);
+			c.Get("Menu.aspx");
+			c.Fire("PrgMainte");
+			Assert.Equal("/Secret/PrjMainte.aspx", c.Url.AbsolutePath);
+
+			string id = Uniq("si");
+			int user = Lib.NewUser(id, 2, id);
+			int prj1 = Lib.NewProject(user), prj2 = Lib.NewProject(user);
+			c = new SiteClient();
+			Assert.Contains("window.parent.right.location.replace(\"", c.SignIn(id, "pw", prj1.ToString()));
+			c.Get("Menu.aspx");
+			Assert.Equal(prj1.ToString(), c.Value("drpProject"));
+			c.Fire("PrgMainte");
+			c.Get("Menu.aspx");
+			Assert.Contains("window.parent.right.location.replace(\"Secret/PrgMainte.aspx\")", c.Fire("drpProject", "drpProject", prj2.ToString()));
+			c.Get("Menu.aspx");
+			Assert.Equal(prj2.ToString(), c.Value("drpProject"));
+
+			Assert.Contains("window.parent.right.location.replace(\"Welcome.aspx\")", c.Fire("Logout"));
+			c.Get("Secret/PrgMainte.aspx");
+			Assert.Equal("/Login.aspx", c.Url.AbsolutePath);
+		}
+
+		[Fact]
+		public void WelcomeShowsVersionAndUnregistered()
+		{
+			string html = new SiteClient().Get("Welcome.aspx");
+			Assert.Contains("<span id=\"lblVer\">2.0.1</span>", html);
+			Assert.Contains("<span id=\"lblRegister\">未登録</span>", html);
+		}
+
+		[Fact]
+		public void UsersAddEditAssignProjectAndDelete()
+		{
+			int prj = Lib.NewProject();
+			string id = Uniq("um");
+			SiteClient c = Admin();
+			c.Click("btnAddLine");
+			string[] edit = { Field(c, "txtUserID"), id, Field(c, "txtUserName"), "利用者" + id, Field(c, "drpPermission"), "2" };
+			Assert.Contains("パスワード１と２が異なります。",
+				c.Press(null, "保存", edit.Concat(new[] { Field(c, "txtPass"), "pw", Field(c, "txtRePass"), "px" }).ToArray()));
+			c.Press(null, "保存", edit.Concat(new[] { Field(c, "txtPass"), "pw", Field(c, "txtRePass"), "pw" }).ToArray());
+			Assert.Contains("利用者" + id, c.Html);
+			Assert.False(SignsIn(id, prj));
+
+			// 担当プロジェクトは ProjectList（UserMainte が開く窓）で選ぶ
+			string url = Regex.Match(c.Press(">" + id + "<", "プロジェクト"), "ProjectList.aspx\\?[^\"]+").Value;
+			c.Get("Secret/" + url);
+			c.Click("btnOK", "lstProject", prj.ToString());
+			Assert.True(SignsIn(id, prj));
+
+			c.Get("Secret/UserMainte.aspx");
+			c.Press(">" + id + "<", "削除");
+			c.Press("を削除しますか", "はい");
+			Assert.DoesNotContain(">" + id + "<", c.Html);
+			Assert.False(SignsIn(id, prj));
+		}
+
+		[Fact]
+		public void ProgramsAddRenameAndDelete()
+		{
+			int prj = Lib.NewProject(1);
+			string name = Uniq("p"), renamed = Uniq("q");
+			SiteClient c = new SiteClient();
+			c.SignIn("admin", "admin", prj.ToString());
+			c.Get("Secret/PrgMainte.aspx");
+			c.Click("btnAddLine");
+			Assert.Contains("プログラム名が設定されていません。", c.Press(null, "保存", Field(c, "txtProgramName"), ""));
+			c.Press(null, "保存", Field(c, "txtProgramName"), name, Field(c, "txtProgramMemo"), "説明");
+			c.Press(name, "編集");
+			c.Press(null, "保存", Field(c, "txtProgramName"), renamed);
+			Assert.Equal(renamed, new Program().GetProgramList(prj).Rows.Cast<DataRow>().Single()[2]);
+
+			c.Press(renamed, "削除");
+			c.Press("を削除しますか", "はい");
+			Assert.DoesNotContain(renamed, c.Html);
+			Assert.Equal(0, new Program().GetProgramList(prj).Rows.Count);
+		}
+
+		[Fact]
+		public void ProjectsAddRenameAssignUsersAndDelete()
+		{
+			// 一覧は名前順で、ページは行番号で編集する行を選ぶ。並行するテストが作るプロジェクトで行がずれないよう、先頭に並ぶ名前にする。
+			string id = Uniq("pu"), name = Uniq("!a"), renamed = Uniq("!b");
+			int user = Lib.NewUser(id, 2, id);
+			SiteClient c = Admin();
+			c.Get("Secret/PrjMainte.aspx");
+			c.Click("btnAddLine");
+			c.Press(null, "保存", Field(c, "txtProjectName"), name);
+			c.Press(name, "編集");
+			Assert.Contains("プロジェクト名を入力してください。", c.Press(null, "保存", Field(c, "txtProjectName"), ""));
+			c.Press(null, "保存", Field(c, "txtProjectName"), renamed);
+			Assert.Contains(renamed, c.Html);
+			Assert.DoesNotContain(name, c.Html);
+
+			// 参加ユーザーは UserList（PrjMainte が開く窓）で選ぶ
+			string url = Regex.Match(c.Press(renamed, "ユーザー"), "UserList.aspx\\?[^\"]+").Value;
+			int prj = int.Parse(Regex.Match(url, "PrjID=(\\d+)").Groups[1].Value);
+			SiteClient w = Admin();
+			w.Get("Secret/" + url);
+			w.Click("btnOK", "lstUsers", user.ToString());
+			Assert.True(SignsIn(id, prj));
+
+			c.Press(renamed, "削除");
+			c.Press("を削除しますか", "はい");
+			Assert.DoesNotContain(renamed, c.Html);
+			Assert.False(SignsIn(id, prj));
+		}
+
+		// 権限 2 でインポート画面を不可にすると、権限 2 のユーザーにはその画面のボタンが使えない。
+		[Fact]
+		public void PermissionDeniedFormDisablesItsButtons()
+		{
+			string id = Uniq("pm");
+			int prj = Lib.NewProject(Lib.NewUser(id, 2, id));
+			SiteClient u = new SiteClient();
+			u.SignIn(id, "pw", prj.ToString());
+			Assert.DoesNotContain("disabled", u.Get("Secret/Import.aspx"));
+			try
+			{
+				Assert.Contains("登録しました。", SetImport("不可"));
+				u.Get("Secret/Import.aspx");
+				Assert.Matches("name=\"btnExec\"[^>]*disabled=\"disabled\"", u.Html);
+				Assert.Matches("name=\"btnExec2\"[^>]*disabled=\"disabled\"", u.Html);
+			}
+			finally
+			{
+				SetImport("可");
+			}
+			Assert.DoesNotContain("disabled", u.Get("Secret/Import.aspx"));
+		}
+
+		static string SetImport(string value)
+		{
+			SiteClient c = Admin();
+			c.Get("Secret/PmsMainte.aspx");
+			c.Fire("drpPmsID", "drpPmsID", "2");
+			string html = c.Html.Substring(c.Html.IndexOf("インポート"));
+			return c.Click("btnOK", Regex.Match(html, "name=\"([^\"]*rdoPermission)\"").Groups[1].Value, value);
+		}
+
+		// セッションが切れる（Web.config の timeout 1 分）と Global.Session_End がそのセッションの一時ファイルを消す。
+		[Fact]
+		public void SessionEndRemovesItsTempFiles()
+		{
+			string id = Uniq("se");
+			int prj = Lib.NewProject(Lib.NewUser(id, 1, id));
+			SiteClient c = new SiteClient();
+			c.SignIn(id, "pw", prj.ToString());
+			c.Get("Secret/Import.aspx");
+			c.Upload("btnExec", "filXml", "se.xml", Encoding.UTF8.GetBytes("<x/>"), "drpProject", prj.ToString());
+			string sid = c.Cookies.GetCookies(SiteClient.Base)["ASP.NET_SessionId"].Value;
+			string file = Path.Combine("/tmp/jalverel/temp", sid + "_se.xml");
+			Assert.True(File.Exists(file));
+			for (int i = 0; i < 180 && File.Exists(file); i++)
+				Thread.Sleep(1000);
+			Assert.False(File.Exists(file));
+		}
+	}
+}
