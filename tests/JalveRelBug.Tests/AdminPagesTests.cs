@@ -192,22 +192,34 @@ namespace JalveRel.Tests
 			return c.Click("btnOK", Regex.Match(html, "name=\"([^\"]*rdoPermission)\"").Groups[1].Value, value);
 		}
 
-		// セッションが切れる（Web.config の timeout 1 分）と Global.Session_End がそのセッションの一時ファイルを消す。
+		// セッションが切れると Global.Session_End がそのセッションの一時ファイルを消す。
+		// 待ち時間を短くするため、このテストの間だけ Web.config の timeout を 1 分にする（サイトは再起動する）。
 		[Fact]
 		public void SessionEndRemovesItsTempFiles()
 		{
-			string id = Uniq("se");
-			int prj = Lib.NewProject(Lib.NewUser(id, 1, id));
-			SiteClient c = new SiteClient();
-			c.SignIn(id, "pw", prj.ToString());
-			c.Get("Secret/Import.aspx");
-			c.Upload("btnExec", "filXml", "se.xml", Encoding.UTF8.GetBytes("<x/>"), "drpProject", prj.ToString());
-			string sid = c.Cookies.GetCookies(SiteClient.Base)["ASP.NET_SessionId"].Value;
-			string file = Path.Combine("/tmp/jalverel/temp", sid + "_se.xml");
-			Assert.True(File.Exists(file));
-			for (int i = 0; i < 180 && File.Exists(file); i++)
-				Thread.Sleep(1000);
-			Assert.False(File.Exists(file));
+			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_JalveRelBugManagerSite/Web.config");
+			string text = File.ReadAllText(config);
+			File.WriteAllText(config, text.Replace("timeout=\"20\"", "timeout=\"1\""));
+			try
+			{
+				string id = Uniq("se");
+				int prj = Lib.NewProject(Lib.NewUser(id, 1, id));
+				Thread.Sleep(3000);
+				SiteClient c = new SiteClient();
+				c.SignIn(id, "pw", prj.ToString());
+				c.Get("Secret/Import.aspx");
+				c.Upload("btnExec", "filXml", "se.xml", Encoding.UTF8.GetBytes("<x/>"), "drpProject", prj.ToString());
+				string sid = c.Cookies.GetCookies(SiteClient.Base)["ASP.NET_SessionId"].Value;
+				string file = Path.Combine("/tmp/jalverel/temp", sid + "_se.xml");
+				Assert.True(File.Exists(file));
+				for (int i = 0; i < 180 && File.Exists(file); i++)
+					Thread.Sleep(1000);
+				Assert.False(File.Exists(file));
+			}
+			finally
+			{
+				File.WriteAllText(config, text);
+			}
 		}
 	}
 }
