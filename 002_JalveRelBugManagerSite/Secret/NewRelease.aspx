@@ -1,4 +1,12 @@
 <%@ Page language="c#" AutoEventWireup="false" Inherits="JalveRel.BugManagerSite.NewRelease" %>
+<script runat="server">
+// Mono の TextBox は複数行のとき開始タグの後に改行を書き、続く本文の前にパネルの字下げのタブを出す。
+// タブが入力値の先頭に付いて保存のたびに増えるので、このページは字下げなしで書き出す。
+protected override HtmlTextWriter CreateHtmlTextWriter(System.IO.TextWriter tw)
+{
+	return new HtmlTextWriter(tw, "");
+}
+</script>
 <html>
 <head><title>新規リリース</title></head>
 <body>
