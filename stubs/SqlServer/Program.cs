@@ -42,8 +42,7 @@ namespace SqlServerStandIn
 			if (schemaPath == null || (long)count.ExecuteScalar() > 0)
 				return;
 			using NpgsqlTransaction tx = conn.BeginTransaction();
-			foreach (string sql in TSql.Script(File.ReadAllText(schemaPath)))
-				Run(conn, sql);
+			Run(conn, TSql.Script(File.ReadAllText(schemaPath)));
 			tx.Commit();
 			Console.WriteLine("schema created from " + schemaPath);
 		}
