@@ -104,10 +104,7 @@ namespace JalveRel.BugManagerSite
 				}
 				int priority = int.Parse(srcRow["priority_id"].ToString());
 				double manHour = double.Parse(srcRow["man_hour"].ToString());
-				if (priority >= 1 && priority <= 6)
-				{
-					row[priority + 1] = (double)row[priority + 1] + manHour;
-				}
+				row[priority + 1] = (double)row[priority + 1] + manHour;
 				row[8] = (double)row[8] + manHour;
 			}
 			return tbl;
