@@ -89,8 +89,10 @@ namespace JalveRel.BugManagerSite
 			}
 			dgrdBugList.CurrentPageIndex = listState.CurrentPage;
 			this.BindDataGrid(this.dgrdBugList, "");
+			// An empty result has no row to focus.
+			if(dgrdBugList.Items.Count == 0)
+				return;
 			int hiddenColumnCount = 0;
-			// Items[0] must exist, so at least one row must be bound. An empty result throws here.
 			for(int i = 0; i < dgrdBugList.Items[0].Cells.Count; i++) {
 				if(dgrdBugList.Columns[i].HeaderText != "") 
 					hiddenColumnCount++;
@@ -259,7 +261,10 @@ namespace JalveRel.BugManagerSite
 			
 			string fullPath = System.Configuration.ConfigurationSettings.AppSettings["TempPath"];
 			fullPath = Path.Combine(fullPath, fileName);
-			StreamWriter writer = new StreamWriter(fullPath);
+			// The file is written and sent with Shift-JIS encoding so the Japanese header text
+			// survives in the spreadsheet.
+			System.Text.Encoding enc = System.Text.Encoding.GetEncoding("shift-jis");
+			StreamWriter writer = new StreamWriter(fullPath, false, enc);
 			writer.Write(sw.ToString());
 			writer.Close();
 
@@ -267,9 +272,6 @@ namespace JalveRel.BugManagerSite
 
 			Response.ContentType = "application/octet-stream";
 			Response.AppendHeader("Content-Disposition","attachment;filename=BugList.xls");
-			// The file is sent with Shift-JIS encoding so the Japanese header text survives in the
-			// spreadsheet.
-			System.Text.Encoding enc = System.Text.Encoding.GetEncoding("shift-jis");
 			Response.ContentEncoding = enc;
 			Response.WriteFile(fullPath);
 			// Response.End stops the page from rendering its normal HTML after the file.

@@ -34,6 +34,8 @@ namespace SqlServerStandIn
 				: "CAST(" + a[1] + " AS " + a[0] + ")");
 			s = Calls(s, "LEN", a => "length(rtrim(" + a[0] + "))");
 			s = Regex.Replace(s, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", IC);
+			// SQL Server の既定の照合順序は大文字小文字を区別しない
+			s = Regex.Replace(s, @"\bLIKE\b", "ILIKE", IC);
 			// 文字列リテラルの隣の + は文字列の連結
 			s = Regex.Replace(s, "(\x01\\d+\x01)\\s*\\+", "$1 ||");
 			s = Regex.Replace(s, "\\+(\\s*\x01\\d+\x01)", "||$1");

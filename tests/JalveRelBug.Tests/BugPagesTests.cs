@@ -200,6 +200,8 @@ namespace JalveRel.Tests
 			string xls = c.Click("btnExpXls");
 			Assert.Contains("id=\"dgrdExcel\"", xls);
 			Assert.Contains("list-c", xls);
+			// 見出しの日本語が Shift-JIS で届く
+			Assert.Contains(">プログラム名<", Encoding.GetEncoding(932).GetString(c.Body));
 			Assert.DoesNotContain("list-a", xls);
 			c.Html = page;
 
@@ -254,6 +256,13 @@ namespace JalveRel.Tests
 			Assert.NotEqual(DBNull.Value, b[BugColIndex.CheckDate]);
 			Assert.Equal("1", b[BugColIndex.OkFlg].ToString());
 			Assert.Equal(cared, b[BugColIndex.CareDate]);
+
+			// 保存で検索結果から外れて空になった一覧へも戻る
+			Assert.Equal(new[] { 3 }, Ids(Search(c, "lstStatus", "5")));
+			Detail(c, 3);
+			c.Click("btnOK", "drpStatus", "4");
+			Assert.Empty(Ids(c));
+			Assert.Contains("name=\"btnExpXls\"", c.Html);
 		}
 
 		[Fact]
@@ -264,7 +273,7 @@ namespace JalveRel.Tests
 			DateTime month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
 			Add("赤い 画面", 1, prg, "1.0", "core", "落ちる", user, month.AddDays(2));
 			Add("青い 画面", 4, other, "2.0", "ui", "止まる", -1, month.AddDays(-20), 4);
-			Add("赤い 印刷", 2, prg, "1.0", "ui", "", user, month.AddDays(9), 5);
+			Add("赤い 印刷 k37", 2, prg, "1.0", "ui", "", user, month.AddDays(9), 5);
 
 			Assert.Contains("バグIDが正しくありません。（数値以外）", Search(c, "txtBugID1", "x").Html);
 			Assert.Equal(new[] { 2, 3 }, Ids(Search(c, "txtBugID1", "2", "txtBugID2", "3")));
@@ -273,6 +282,7 @@ namespace JalveRel.Tests
 			Assert.Equal(new[] { 2, 3 }, Ids(Search(c, "txtComponent", "ui")));
 			Assert.Equal(new[] { 1 }, Ids(Search(c, "txtSummary", "赤い 画面")));
 			Assert.Equal(new[] { 1, 2, 3 }, Ids(Search(c, "txtSummary", "赤い 画面", "grpSummary", "rdoOR")));
+			Assert.Equal(new[] { 3 }, Ids(Search(c, "txtSummary", "K37")));
 			Assert.Equal(new[] { 2 }, Ids(Search(c, "txtDetail", "止まる")));
 			Assert.Equal(new[] { 1, 3 }, Ids(Search(c, "drpCarer", user.ToString())));
 			Assert.Equal(new[] { 2 }, Ids(Search(c, "chkCarerIsNull", "on")));

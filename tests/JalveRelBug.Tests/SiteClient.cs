@@ -1,5 +1,5 @@
 // SiteClient: 起動済みのサイト (http://127.0.0.1:8080/, scripts/start-site.sh) を HTTP で操作する小さな Web フォーム用クライアント。
-// クッキーを保持し、リダイレクトをたどる。Html / Url は最後に受け取ったページ。
+// クッキーを保持し、リダイレクトをたどる。Html / Url は最後に受け取ったページ（Body はそのバイト列）。
 //   var c = new SiteClient();
 //   c.SignIn("admin", "admin");                 // プロジェクト －未選択－ (-1)。SignIn(id, pass, "3") でプロジェクト 3 へ
 //   c.Get("Secret/PrgMainte.aspx");             // サイトのルートからのパス
@@ -26,6 +26,7 @@ namespace JalveRel.Tests
 		public static readonly Uri Base = new Uri("http://127.0.0.1:8080/");
 		public readonly CookieContainer Cookies = new CookieContainer();
 		public string Html = "";
+		public byte[] Body;
 		public Uri Url = Base;
 		readonly HttpClient http;
 
@@ -155,6 +156,7 @@ namespace JalveRel.Tests
 		{
 			HttpResponseMessage res = http.SendAsync(req).Result;
 			Url = res.RequestMessage.RequestUri;
+			Body = res.Content.ReadAsByteArrayAsync().Result;
 			Html = res.Content.ReadAsStringAsync().Result;
 			return Html;
 		}
