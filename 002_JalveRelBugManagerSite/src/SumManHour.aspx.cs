@@ -80,10 +80,11 @@ namespace JalveRel.BugManagerSite
 			tbl.Columns.Add(names[1]);
 			for (int i=2; i < names.Length; i++)
 			{
-				tbl.Columns.Add(names[i], typeof(double));
+				tbl.Columns.Add(names[i], typeof(decimal));
 			}
 
 			DataRow row = null;
+			string key = null;
 			foreach (DataRow srcRow in src.Rows)
 			{
 				string program = srcRow["program_name"].ToString();
@@ -91,8 +92,10 @@ namespace JalveRel.BugManagerSite
 				{
 					program = srcRow["program_memo"].ToString();
 				}
-				if (row == null || row[0].ToString() != srcRow["care_date"].ToString() || row[1].ToString() != program)
+				// 同じ名前のプログラムも、プログラムIDごとに別の行にする
+				if (key != srcRow["care_date"] + "\t" + srcRow["program_id"])
 				{
+					key = srcRow["care_date"] + "\t" + srcRow["program_id"];
 					row = tbl.NewRow();
 					row[0] = srcRow["care_date"];
 					row[1] = program;
@@ -103,9 +106,10 @@ namespace JalveRel.BugManagerSite
 					tbl.Rows.Add(row);
 				}
 				int priority = int.Parse(srcRow["priority_id"].ToString());
-				double manHour = double.Parse(srcRow["man_hour"].ToString());
-				row[priority + 1] = (double)row[priority + 1] + manHour;
-				row[8] = (double)row[8] + manHour;
+				// 時間は単精度で持つので、単精度の桁で受けて10進数で足す
+				decimal manHour = (decimal)Convert.ToSingle(srcRow["man_hour"]);
+				row[priority + 1] = (decimal)row[priority + 1] + manHour;
+				row[8] = (decimal)row[8] + manHour;
 			}
 			return tbl;
 		}

@@ -172,27 +172,31 @@ namespace JalveRel.Tests
 		{
 			int a = Lib.NewProgram(prj, "PrgA");
 			int b = Lib.NewProgram(prj, "PrgB");
+			int b2 = Lib.NewProgram(prj, "PrgB");
 			DateTime found = new DateTime(2026, 1, 2);
-			AddBug(a, "A小", found, new DateTime(2026, 1, 10), 2, 1.5f);
-			AddBug(a, "A重", found, new DateTime(2026, 1, 10, 15, 0, 0), 5, 2);
+			AddBug(a, "A小", found, new DateTime(2026, 1, 10), 2, 0.3f);
+			AddBug(a, "A重", found, new DateTime(2026, 1, 10, 15, 0, 0), 5, 0.1f);
 			AddBug(b, "B小", found, new DateTime(2026, 2, 3), 2, 1);
 			AddBug(b, "B極", found, new DateTime(2026, 1, 20), 6, 0.5f);
 			AddBug(b, "時間なし", found, new DateTime(2026, 1, 20), 1, 0);
+			// 同じ名前の別のプログラムは別の行
+			AddBug(b2, "B2大", found, new DateTime(2026, 2, 3), 4, 0.25f);
 			const string head = "対処日付|プログラム|要望|小欠陥|中欠陥|大欠陥|重大|極めて重大|計";
 
+			// 時間は入力したとおりの桁で出る
 			c.Get("Secret/SumManHour.aspx");
-			Assert.Equal(new[] { head, "|PrgA|0|1.5|0|0|2|0|3.5", "|PrgB|0|1|0|0|0|0.5|1.5", head }, GridRows());
+			Assert.Equal(new[] { head, "|PrgA|0|0.3|0|0|0.1|0|0.4", "|PrgB|0|1|0|0|0|0.5|1.5", "|PrgB|0|0|0|0.25|0|0|0.25", head }, GridRows());
 			Change("drpKubun", "11");
-			Assert.Equal(new[] { head, "2026/01/10|PrgA|0|1.5|0|0|2|0|3.5", "2026/01/20|PrgB|0|0|0|0|0|0.5|0.5",
-				"2026/02/03|PrgB|0|1|0|0|0|0|1", head }, GridRows());
+			Assert.Equal(new[] { head, "2026/01/10|PrgA|0|0.3|0|0|0.1|0|0.4", "2026/01/20|PrgB|0|0|0|0|0|0.5|0.5",
+				"2026/02/03|PrgB|0|1|0|0|0|0|1", "2026/02/03|PrgB|0|0|0|0.25|0|0|0.25", head }, GridRows());
 			Change("drpKubun", "12");
-			Assert.Equal(new[] { head, "2026/01/10|計|0|1.5|0|0|2|0|3.5", "2026/01/20|計|0|0|0|0|0|0.5|0.5",
-				"2026/02/03|計|0|1|0|0|0|0|1", head }, GridRows());
+			Assert.Equal(new[] { head, "2026/01/10|計|0|0.3|0|0|0.1|0|0.4", "2026/01/20|計|0|0|0|0|0|0.5|0.5",
+				"2026/02/03|計|0|1|0|0.25|0|0|1.25", head }, GridRows());
 			Change("drpKubun", "21");
-			Assert.Equal(new[] { head, "2026/01|PrgA|0|1.5|0|0|2|0|3.5", "2026/01|PrgB|0|0|0|0|0|0.5|0.5",
-				"2026/02|PrgB|0|1|0|0|0|0|1", head }, GridRows());
+			Assert.Equal(new[] { head, "2026/01|PrgA|0|0.3|0|0|0.1|0|0.4", "2026/01|PrgB|0|0|0|0|0|0.5|0.5",
+				"2026/02|PrgB|0|1|0|0|0|0|1", "2026/02|PrgB|0|0|0|0.25|0|0|0.25", head }, GridRows());
 			Change("drpKubun", "22");
-			Assert.Equal(new[] { head, "2026/01|計|0|1.5|0|0|2|0.5|4", "2026/02|計|0|1|0|0|0|0|1", head }, GridRows());
+			Assert.Equal(new[] { head, "2026/01|計|0|0.3|0|0|0.1|0.5|0.9", "2026/02|計|0|1|0|0.25|0|0|1.25", head }, GridRows());
 		}
 
 		[Fact]
@@ -301,6 +305,11 @@ namespace JalveRel.Tests
 			Assert.Contains("取込完了。", c.Html);
 			Assert.Equal(101, new Bug().GetNewBugID(prj));
 			Assert.Equal("取込100", new Bug().GetBug(prj, 100)[BugColIndex.Summary]);
+			// すでに 100 件あれば、もう取り込まない
+			c.Get("Secret/Import.aspx");
+			c.Upload("btnExec", "filXml", "bugs.xml", BugXml(BugElem(1, "P", "追加1", "管理者"), BugElem(2, "P", "追加2", "管理者")),
+				"drpProject", prj.ToString());
+			Assert.Equal(101, new Bug().GetNewBugID(prj));
 		}
 	}
 }
