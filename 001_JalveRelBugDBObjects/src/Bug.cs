@@ -838,6 +838,12 @@ namespace JalveRel.BugDBObjects
 
 				for (; i<tbl.Rows.Count; i++)
 				{
+					// ライセンス登録
+					if (!isRegistered)
+					{
+						if (this.GetNewBugID(projectID, trans, connection) > 100) break;
+					}
+
 					// 読込位置を変える
 					row = tbl.Rows[i];
 				
@@ -964,13 +970,7 @@ namespace JalveRel.BugDBObjects
 					}
 					bugRow[27] = row["comment"];
 
-					int newID = this.AddBug(bugRow, trans, connection);
-
-					// ライセンス登録
-					if (!isRegistered)
-					{
-						if (newID >= 100) break;
-					}
+					this.AddBug(bugRow, trans, connection);
 				}
 				trans.Commit();
 			}

@@ -307,6 +307,11 @@ namespace JalveRel.BugDBObjects
 			SqlCommand	deleteSQL = new SqlCommand();
 
 			try{
+				// プロジェクトに属する添付ファイル・バグ・プログラム・リリースも削除
+				new Attachment().AllDelete(projectID, trans, connection);
+				new Bug().AllDelete(projectID, trans, connection);
+				new Program().AllDelete(projectID, trans, connection);
+				new Release().AllDelete(projectID, trans, connection);
 				deleteSQL.CommandText = "DELETE project WHERE project_id = " + projectID;
 
 				deleteSQL.Connection = connection;

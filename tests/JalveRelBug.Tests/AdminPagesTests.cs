@@ -154,10 +154,17 @@ namespace JalveRel.Tests
 			w.Click("btnOK", "lstUsers", user.ToString());
 			Assert.True(SignsIn(id, prj));
 
+			// 削除でプロジェクトのプログラム・バグ・リリースも消える
+			int prg = Lib.NewProgram(prj, "消える");
+			new Bug().AddBug(Lib.BugRow(prj, prg, "消える"));
+			Lib.NewRelease(prj, prg, "1.0");
 			c.Press(renamed, "削除");
 			c.Press("を削除しますか", "はい");
 			Assert.DoesNotContain(renamed, c.Html);
 			Assert.False(SignsIn(id, prj));
+			Assert.Equal(0, new Program().GetProgramList(prj).Rows.Count);
+			Assert.Equal(1, new Bug().GetNewBugID(prj));
+			Assert.Equal(2, new Release().GetReleaseList(prj, prg).Rows.Count);	// 開始・終了の行だけ
 		}
 
 		// 権限 2 でインポート画面を不可にすると、権限 2 のユーザーにはその画面のボタンが使えない。
