@@ -80,11 +80,11 @@ namespace JalveRel.BugManagerSite
 			tbl.Columns.Add(names[1]);
 			for (int i=2; i < names.Length; i++)
 			{
-				tbl.Columns.Add(names[i], typeof(decimal));
+				tbl.Columns.Add(names[i], typeof(double));
 			}
 
 			DataRow row = null;
-			string key = null;
+			string programID = null;
 			foreach (DataRow srcRow in src.Rows)
 			{
 				string program = srcRow["program_name"].ToString();
@@ -92,10 +92,10 @@ namespace JalveRel.BugManagerSite
 				{
 					program = srcRow["program_memo"].ToString();
 				}
-				// 同じ名前のプログラムも、プログラムIDごとに別の行にする
-				if (key != srcRow["care_date"] + "\t" + srcRow["program_id"])
+				// 同じ名前のプログラムも別の行にするため、名前でなくプログラムIDで比べる
+				if (row == null || row[0].ToString() != srcRow["care_date"].ToString() || programID != srcRow["program_id"].ToString())
 				{
-					key = srcRow["care_date"] + "\t" + srcRow["program_id"];
+					programID = srcRow["program_id"].ToString();
 					row = tbl.NewRow();
 					row[0] = srcRow["care_date"];
 					row[1] = program;
@@ -106,10 +106,10 @@ namespace JalveRel.BugManagerSite
 					tbl.Rows.Add(row);
 				}
 				int priority = int.Parse(srcRow["priority_id"].ToString());
-				// 時間は単精度で持つので、単精度の桁で受けて10進数で足す
-				decimal manHour = (decimal)Convert.ToSingle(srcRow["man_hour"]);
-				row[priority + 1] = (decimal)row[priority + 1] + manHour;
-				row[8] = (decimal)row[8] + manHour;
+				// 時間は単精度 (real) で持つので、合計も単精度の桁で読む
+				double manHour = double.Parse(Convert.ToSingle(srcRow["man_hour"]).ToString());
+				row[priority + 1] = (double)row[priority + 1] + manHour;
+				row[8] = (double)row[8] + manHour;
 			}
 			return tbl;
 		}
