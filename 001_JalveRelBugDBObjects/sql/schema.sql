@@ -6,7 +6,7 @@
 CREATE TABLE users (
 	user_no int NOT NULL,
 	user_id varchar(32) NULL,
-	password varchar(32) NULL,
+	password varchar(64) NULL,
 	user_name varchar(64) NULL,
 	permission_id smallint NULL,
 	page_size smallint NULL,
@@ -128,8 +128,8 @@ INSERT INTO status(status_id, status_name, memo) VALUES (3, '対処中', '修正
 INSERT INTO status(status_id, status_name, memo) VALUES (4, '対処済', '修正が終わった');
 INSERT INTO status(status_id, status_name, memo) VALUES (5, '確認済', '修正を確認した');
 
--- 初期データ: 管理者 (ユーザーID admin、パスワード admin)
-INSERT INTO users(user_no, user_id, password, user_name, permission_id, page_size, new_window, buglist_items) VALUES (1, 'admin', 'admin', '管理者', 1, 10, '0', '1,2,3,4,5,6,7,8');
+-- 初期データ: 管理者 (ユーザーID admin、パスワード admin。password はソルトと PBKDF2-SHA256 のハッシュ)
+INSERT INTO users(user_no, user_id, password, user_name, permission_id, page_size, new_window, buglist_items) VALUES (1, 'admin', 'ica2QxkjGcahhTuCnE9OodBOzXavc3R8eRDQ6p+qjKtQFLt+I6EQLKf5NWXXD5cD', '管理者', 1, 10, '0', '1,2,3,4,5,6,7,8');
 
 -- 初期データ: 権限 (1 管理者: すべて可、2 一般: メンテナンス画面の書込みコントロールは不可)
 INSERT INTO permission(permission_id, form_id, ctrl_id, permission_name, form_name, ctrl_name, memo, enabled, write_ctrl) VALUES (1, 'AddBug', 'pnlForm', '管理者', 'バグ登録', '入力フォーム', '書込み', 1, '1');

@@ -25,12 +25,11 @@ namespace JalveRel.BugDBObjects
 			SqlCommand command = new SqlCommand();
 			bool result = false;
 
-			command.CommandText = "SELECT COUNT(*)\n";
+			command.CommandText = "SELECT u.password\n";
 			command.CommandText += "FROM users u ";
 			if (projectID != -1) 
 				command.CommandText += ", project p\n";
 			command.CommandText += "WHERE u.user_id = @UserID\n";
-			command.CommandText += "  AND u.password = @Password\n";
 			if (projectID != -1) 
 			{
 				command.CommandText += "  AND p.project_id = @ProjectID\n";
@@ -38,17 +37,21 @@ namespace JalveRel.BugDBObjects
 			}
 
 			command.Parameters.Add("@UserID", SqlDbType.VarChar);
-			command.Parameters.Add("@Password", SqlDbType.VarChar);
 			command.Parameters.Add("@ProjectID", SqlDbType.VarChar);
 
 			command.Parameters["@UserID"].Value = userID;
-			command.Parameters["@Password"].Value = password;
 			command.Parameters["@ProjectID"].Value = projectID;
 
 			try
 			{
 				command.Connection = OpenConnection();
-				result = ((int) command.ExecuteScalar() ==0)?false:true;
+				// 保存されたハッシュと同じソルトで計算して照合する
+				SqlDataReader reader = command.ExecuteReader();
+				while (reader.Read())
+				{
+					result |= User.HashPassword(password, reader.GetString(0)) == reader.GetString(0);
+				}
+				reader.Close();
 			}
 			finally
 			{

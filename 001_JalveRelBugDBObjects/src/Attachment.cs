@@ -21,11 +21,11 @@ namespace JalveRel.BugDBObjects
 			SqlTransaction trans = null;
 			SqlConnection connection = OpenConnection();
 
-			int newSeqNo = GetNewSeqNo(Int32.Parse(tbl.Rows[0][AttachColIndex.ProjectID].ToString()),
-				Int32.Parse(tbl.Rows[0][AttachColIndex.BugID].ToString()));
-
 			try 
 			{
+				int newSeqNo = GetNewSeqNo(Int32.Parse(tbl.Rows[0][AttachColIndex.ProjectID].ToString()),
+					Int32.Parse(tbl.Rows[0][AttachColIndex.BugID].ToString()));
+
 				trans = connection.BeginTransaction(IsolationLevel.ReadCommitted);
 
 				command.CommandText = "INSERT INTO attachment(project_id, bug_id, seq_no, attachment_name, attachment_type, attachment)\n";

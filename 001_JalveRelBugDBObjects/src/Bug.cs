@@ -375,7 +375,11 @@ namespace JalveRel.BugDBObjects
 			string ret = "";
 			string[] wkMoji = new string[99];
 			char[] separator = new char[]{' ', '　'};
-			wkMoji = searchMoji.Split(separator, 99);
+			wkMoji = searchMoji.Split(separator, 99, StringSplitOptions.RemoveEmptyEntries);
+			if (wkMoji.Length == 0)
+			{
+				wkMoji = new string[]{""};
+			}
 			if (andSearch)
 			{
 				for (int i=0; i < wkMoji.Length; i++)
@@ -515,11 +519,11 @@ namespace JalveRel.BugDBObjects
 
 			SqlCommand cmd = new SqlCommand();
 
-			// Validation
-			this.ValidationData(row);
-
 			try 
 			{
+				// Validation
+				this.ValidationData(row);
+
 				trans = connection.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);
 
 				cmd.CommandText = "UPDATE bug\n";

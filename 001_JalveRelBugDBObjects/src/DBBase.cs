@@ -116,7 +116,7 @@ namespace JalveRel.BugDBObjects
 				byte[] barrBuffer = new byte[COPYBUFFER];
 				while (reader.Read())
 				{
-					FileStream fs = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Write);
+					FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
 					BinaryWriter bw= new BinaryWriter(fs);
 
 					long startIndex, readBytes = 0;

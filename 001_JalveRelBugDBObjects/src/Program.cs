@@ -203,11 +203,11 @@ namespace JalveRel.BugDBObjects
 			SqlConnection conn = OpenConnection();
 			SqlCommand cmd = new SqlCommand();
 
-			//バリデーションチェック
-			ValidationDate(row);
-
 			try
 			{
+				//バリデーションチェック
+				ValidationDate(row);
+
 				trans = conn.BeginTransaction(IsolationLevel.ReadUncommitted);
 
 				cmd.CommandText = "UPDATE program\n";

@@ -225,10 +225,13 @@ namespace JalveRel.BugDBObjects
 		/// <param name="userNo">ユーザＮｏ</param>
 		public void UpdateProject(int projectID, string projectName, int[] userNo)
 		{
-			// Delete and add run in two separate transactions, and the added project gets a new ID
-			// instead of keeping projectID.
-			DeleteProject(projectID);
-			AddProject(projectName, userNo);
+			// The project keeps its ID, its -1 row and its bugs: it is renamed, then its users are
+			// replaced, each step in its own transaction.
+			DataRow row = NewRow();
+			row[0] = projectID;
+			row[1] = projectName;
+			UpdateProject(row);
+			UpdateUserInProject(projectID, userNo);
 		}
 
 		/// <summary>
@@ -389,7 +392,7 @@ namespace JalveRel.BugDBObjects
 						selectSQL.Parameters["@UserNo"].Value = usrList[cnt];
 						if(selectSQL.ExecuteNonQuery() == 0)
 						{
-							throw new BugDBException(ErrorCode.DeleteProject);
+							throw new BugDBException(ErrorCode.InsertProject);
 						}
 					}
 				}

@@ -3,6 +3,7 @@ namespace JalveRel.BugDBObjects
 	using System;
 	using System.Data;
 	using System.Data.SqlClient;
+	using System.Security.Cryptography;
 	using System.Text;
 
 	// ---------------------------------------------------------------------------- 
@@ -127,7 +128,7 @@ namespace JalveRel.BugDBObjects
 
 				sqlComm.Parameters["@No"].Value = userNo;
 				sqlComm.Parameters["@ID"].Value = row[1];
-				sqlComm.Parameters["@Pass"].Value = row[2];
+				sqlComm.Parameters["@Pass"].Value = HashPassword(row[2].ToString(), null);
 				sqlComm.Parameters["@Name"].Value = row[3];
 				sqlComm.Parameters["@PermissionID"].Value = row[4];
 				sqlComm.Parameters["@PageSize"].Value = row[5];
@@ -246,7 +247,7 @@ namespace JalveRel.BugDBObjects
 
 				sqlComm.Parameters["@No"].Value = row[0];
 				sqlComm.Parameters["@ID"].Value = row[1];
-				sqlComm.Parameters["@Pass"].Value = row[2];
+				sqlComm.Parameters["@Pass"].Value = HashPassword(row[2].ToString(), null);
 				sqlComm.Parameters["@Name"].Value = row[3];
 				sqlComm.Parameters["@PermissionID"].Value = row[4];
 				sqlComm.Parameters["@PageSize"].Value = row[5];
@@ -353,6 +354,10 @@ namespace JalveRel.BugDBObjects
 			sqlComm.Parameters.Add("@ID", SqlDbType.VarChar);
 			sqlComm.Parameters["@ID"].Value = userID == null ? "" : userID;
 			DataTable dt = GetDataTable(sqlComm);
+			if (dt.Rows.Count == 0)
+			{
+				return -1;
+			}
 			return int.Parse(dt.Rows[0][0].ToString());
 		}
 		
@@ -392,7 +397,7 @@ namespace JalveRel.BugDBObjects
 						sqlComm.Parameters["@UserNo"].Value = userNo;
 						if(sqlComm.ExecuteNonQuery() == 0)
 						{
-							throw new BugDBException(ErrorCode.DeleteUser);
+							throw new BugDBException(ErrorCode.InsertProject);
 						}
 					}
 				}
@@ -430,7 +435,7 @@ namespace JalveRel.BugDBObjects
 		public DataRow GetUserInfo(int usr_no)
 		{
 			SqlCommand sqlComm = new SqlCommand();
-			sqlComm.CommandText = "SELECT user_no, user_id, password, user_name, permission_id, page_size, new_window, project_id, null as permission_name, buglist_items\n";
+			sqlComm.CommandText = "SELECT user_no, user_id, '' as password, user_name, permission_id, page_size, new_window, project_id, null as permission_name, buglist_items\n";
 			sqlComm.CommandText += "FROM users\n";
 			sqlComm.CommandText += "WHERE user_no = " + usr_no + "\n";
 			DataTable rDataTable = GetDataTable(sqlComm);
@@ -456,6 +461,26 @@ namespace JalveRel.BugDBObjects
 			}
 
 			return int.Parse(dt.Rows[0][0].ToString());
+		}
+
+		// パスワードのハッシュ
+		//   ソルト16バイトとPBKDF2(SHA-256)の32バイトをBase64にする。
+		//   storedがnullなら新しいソルトを作り、そうでなければstoredのソルトで照合用に計算する。
+		internal static string HashPassword(string password, string stored)
+		{
+			byte[] salt = new byte[16];
+			if (stored == null)
+			{
+				new RNGCryptoServiceProvider().GetBytes(salt);
+			}
+			else
+			{
+				Array.Copy(Convert.FromBase64String(stored), salt, 16);
+			}
+			byte[] hash = new byte[48];
+			salt.CopyTo(hash, 0);
+			new Rfc2898DeriveBytes(password, salt, 10000, HashAlgorithmName.SHA256).GetBytes(32).CopyTo(hash, 16);
+			return Convert.ToBase64String(hash);
 		}
 
 		private void ValidationDate(DataRow row)

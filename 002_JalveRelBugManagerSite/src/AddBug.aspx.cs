@@ -158,6 +158,7 @@ namespace JalveRel.BugManagerSite
 			}
 			catch (BugDBException ex)
 			{
+				bug.CloseConnection();
 				lblErrMsg.Text = ex.Message;
 				lblErrMsg.Visible = true;
 				return;
@@ -194,6 +195,7 @@ namespace JalveRel.BugManagerSite
 			}
 			catch (BugDBException ex)
 			{
+				att.CloseConnection();
 				lblErrMsg.Text = ex.Message;
 				lblErrMsg.Visible = true;
 				return;

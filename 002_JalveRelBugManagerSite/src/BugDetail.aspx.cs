@@ -234,13 +234,14 @@ namespace JalveRel.BugManagerSite {
 
 			// 入力されたバグ情報を1件更新する
 			DataRow drBug = BugInfo;
+			Bug bInstance = new Bug();
 			try {
-				Bug bInstance = new Bug();
 				bInstance.OpenConnection();
 				bInstance.UpdateBug(drBug);
 				bInstance.CloseConnection();
 			}
 			catch (BugDBException Ex) {
+				bInstance.CloseConnection();
 				lblErrMsg.Text = Ex.Message;
 				lblErrMsg.Visible = true;
 				return;
@@ -248,13 +249,14 @@ namespace JalveRel.BugManagerSite {
 
 			// 入力されたバグ情報の添付ファイルを既存の添付ファイルに追加する
 			DataTable dtAttach = AttachInfo;
+			Attachment atInstance = new Attachment();
 			try {
-				Attachment atInstance = new Attachment();
 				atInstance.OpenConnection();
 				atInstance.AddAttachment(dtAttach);
 				atInstance.CloseConnection();
 			}
 			catch (BugDBException Ex) {
+				atInstance.CloseConnection();
 				lblErrMsg.Text = Ex.Message;
 				lblErrMsg.Visible = true;
 				return;

@@ -129,6 +129,7 @@ namespace JalveRel.BugManagerSite
 			int drpIdx = 0;	// ドロップダウンリストのインデックス
 			while(bli.HasNext()) {	// 一覧項目のループ
 				bli.Next();
+				currentVal = "";
 				// Sorting by this column puts equal values next to each other. The duplicate check
 				// below compares only with the previous value, so it depends on this order.
 				dv.Sort = bli.GetDataField();

@@ -57,7 +57,7 @@ namespace JalveRel.BugManagerSite {
 
 		/// <summary>
 		/// This steps day by day from the last observed X until the curve exceeds Poise of the
-		/// limit; it never ends if the curve cannot reach that level.
+		/// limit; it throws once the curve stops rising below that level, as it can never reach it.
 		/// </summary>
 		public double		PoiseX
 		{
@@ -67,6 +67,8 @@ namespace JalveRel.BugManagerSite {
 				while (true) {
 					if (_para[0] * this._poise < this.GetCalcY(d))
 						break;
+					if (!(this.GetCalcY(d + 1) > this.GetCalcY(d)))
+						throw new Exception("予測曲線が上限に届きません。");
 					d++;
 				}
 
@@ -458,7 +460,7 @@ namespace JalveRel.BugManagerSite {
 
 			long	k1;
 			int		k2;
-			int		len, i1, i2;
+			int		len, i1, i2 = 0;
 
 			u = para.Length;
 			xx = new double[u + 1, u + 4];
@@ -599,10 +601,9 @@ namespace JalveRel.BugManagerSite {
 				throw new Exception("収束しませんでした。");
 			}
 						      
-			// param holds the last vertex that was evaluated, not always the best one in the
-			// simplex.
+			// The result is the best vertex of the simplex, not the last point evaluated.
 			for (i = 0; i < u; i++) {
-				para[i] = param[i];
+				para[i] = xx[i, i2];
 			}
 		}
 	}

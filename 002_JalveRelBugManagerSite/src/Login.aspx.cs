@@ -93,11 +93,15 @@ namespace JalveRel.BugManagerSite
 				else		// BugManagerへの通常ログイン
 				{
 					FormsAuthentication.SetAuthCookie(txtUserID.Text, chkCookie.Checked);
+					// 戻り先はこのサイトの中だけ
+					string url = FormsAuthentication.GetRedirectUrl(txtUserID.Text, chkCookie.Checked);
+					if (new Uri(Request.Url, url).Host != Request.Url.Host)
+						url = FormsAuthentication.DefaultUrl;
 					
 					string str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
 					str += "<!--\n";
 					str += "window.parent.left.location.replace(\"Menu.aspx\");\n";
-					str += "window.parent.right.location.replace(\"" + FormsAuthentication.GetRedirectUrl(txtUserID.Text, chkCookie.Checked) + "\");\n";
+					str += "window.parent.right.location.replace(\"" + HttpUtility.JavaScriptStringEncode(url) + "\");\n";
 					str += "//-->\n";
 					str += "</SCRIPT>\n";
 					RegisterClientScriptBlock("btnLogin", str);

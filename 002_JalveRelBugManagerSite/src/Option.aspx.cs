@@ -84,6 +84,7 @@ namespace JalveRel.BugManagerSite
             // セッションの更新
             Session["PageSize"] = userRow[5];     
             Session["NewWindows"] =  userRow[6];      
+            this.btnClear_Click(sender, e);
 
             this.lblErrMsg.Text = "登録しました。";       
             this.lblErrMsg.Visible = true;       

@@ -23,9 +23,9 @@ namespace JalveRel.BugManagerSite
 	
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            if (IsPostBack) return;
-
             this.lblErrMsg.Visible = false; 
+
+            if (IsPostBack) return;
 
             Program prg = new Program();
             DataTable prgTbl = prg.GetProgramList( Int32.Parse(this.Session["ProjectID"].ToString()));

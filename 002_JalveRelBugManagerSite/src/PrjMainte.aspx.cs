@@ -21,9 +21,9 @@ namespace JalveRel.BugManagerSite
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            if (IsPostBack) return;
-
             this.lblErrMsg.Visible = false; 
+
+            if (IsPostBack) return;
 
             Project prj = new Project();
             DataTable prjTbl = prj.GetProjectList();

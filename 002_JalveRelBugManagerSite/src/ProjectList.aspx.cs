@@ -42,7 +42,7 @@ namespace JalveRel.BugManagerSite
 			cProject.CloseConnection();
 
 			lblUserNo.Text = Request["UserNo"].ToString();
-			lblUserID.Text = Server.UrlDecode(Request["UserID"].ToString());
+			lblUserID.Text = Server.HtmlEncode(Server.UrlDecode(Request["UserID"].ToString()));
 
 			//担当プロジェクト
 			User cUser = new User();

@@ -41,7 +41,7 @@ namespace JalveRel.BugManagerSite
 			}
 			u.CloseConnection();
 
-			lblProjectName.Text = Server.UrlDecode(Request["PrjName"].ToString());
+			lblProjectName.Text = Server.HtmlEncode(Server.UrlDecode(Request["PrjName"].ToString()));
 			lblProjectID.Text = Request["PrjID"].ToString();
 
 			Project p = new Project();

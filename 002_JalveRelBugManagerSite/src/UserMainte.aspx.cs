@@ -23,8 +23,8 @@ namespace JalveRel.BugManagerSite
 	
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			if (IsPostBack) return;
 			lblErrMsg.Visible = false;
+			if (IsPostBack) return;
 
 			User u = new User();
 			DataTable tbl = u.GetUserList();

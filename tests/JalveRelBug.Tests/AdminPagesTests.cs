@@ -72,6 +72,11 @@ namespace JalveRel.Tests
 			Assert.Contains("window.parent.right.location.replace(\"Welcome.aspx\")", c.Fire("Logout"));
 			c.Get("Secret/PrgMainte.aspx");
 			Assert.Equal("/Login.aspx", c.Url.AbsolutePath);
+
+			// 戻り先がほかのサイトなら既定のページへ
+			c.Get("Login.aspx?ReturnUrl=" + Uri.EscapeDataString("http://example.com/"));
+			Assert.Contains("window.parent.right.location.replace(\"/Welcome.aspx\")",
+				c.Click("btnLogin", "drpProject", prj1.ToString(), "txtUserID", id, "txtPass", "pw"));
 		}
 
 		[Fact]
@@ -98,6 +103,7 @@ namespace JalveRel.Tests
 
 			// 担当プロジェクトは ProjectList（UserMainte が開く窓）で選ぶ
 			string url = Regex.Match(c.Press(">" + id + "<", "プロジェクト"), "ProjectList.aspx\\?[^\"]+").Value;
+			Assert.Contains("<span id=\"lblUserID\">R&amp;D</span>", c.Get("Secret/ProjectList.aspx?UserNo=1&UserID=R%26D"));
 			c.Get("Secret/" + url);
 			c.Click("btnOK", "lstProject", prj.ToString());
 			Assert.True(SignsIn(id, prj));
@@ -150,6 +156,7 @@ namespace JalveRel.Tests
 			string url = Regex.Match(c.Press(renamed, "ユーザー"), "UserList.aspx\\?[^\"]+").Value;
 			int prj = int.Parse(Regex.Match(url, "PrjID=(\\d+)").Groups[1].Value);
 			SiteClient w = Admin();
+			Assert.Contains(">&lt;試作&gt;</span>", w.Get("Secret/UserList.aspx?PrjID=" + prj + "&PrjName=" + Uri.EscapeDataString("<試作>")));
 			w.Get("Secret/" + url);
 			w.Click("btnOK", "lstUsers", user.ToString());
 			Assert.True(SignsIn(id, prj));

@@ -172,6 +172,13 @@ namespace JalveRel.Tests
 				r[c] is float || r[c] is double ? Convert.ToDouble(r[c]).ToString("0.0#") : r[c].ToString()))).ToArray();
 		}
 
+		// 接続が 1 本だけのプールを使う。失敗した操作が接続を閉じなければ、次の操作は接続を待って失敗する
+		private static T OnePool<T>(T db) where T : DBBase
+		{
+			db.ConnectionString = DBBase.DefaultConString + ";Max Pool Size=1;Connect Timeout=3";
+			return db;
+		}
+
 		private static void CloseToNow(object value)
 		{
 			Assert.InRange((DateTime)value, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5));
@@ -257,6 +264,11 @@ namespace JalveRel.Tests
 			int id = b.AddBug(r);
 			Assert.Equal("バージョン１２３", b.GetBug(prj, id)[BugColIndex.Version]);
 			Assert.Equal(new string('あ', 16), b.GetBug(prj, id)[BugColIndex.Component]);
+
+			DataRow empty = Lib.BugRow(prj, prg, "");
+			empty[1] = id;
+			Err(ErrorCode.NoneSummary, () => OnePool(new Bug()).UpdateBug(empty));
+			Assert.Equal(id + 1, OnePool(new Bug()).GetNewBugID(prj));
 		}
 
 		[Fact]
@@ -321,6 +333,11 @@ namespace JalveRel.Tests
 			k.SummaryAndSearch = false;
 			k.Detail = "遅延";
 			Assert.Equal(new[] { 2 }, Ids(k));
+			// 余分な空白は語にならない
+			k = Key();
+			k.Summary = " 印刷  遅い ";
+			k.SummaryAndSearch = false;
+			Assert.Equal(new[] { 2, 3 }, Ids(k));
 		}
 
 		[Fact]
@@ -517,7 +534,7 @@ namespace JalveRel.Tests
 			string f1 = Path.GetTempFileName(), f2 = Path.GetTempFileName(), outFile = Path.GetTempFileName();
 			File.WriteAllBytes(f1, data);
 			File.WriteAllText(f2, "memo");
-			File.Delete(outFile);
+			File.WriteAllBytes(outFile, new byte[3000]);	// 書き出し先にもっと大きなファイルがある
 
 			Attachment att = new Attachment();
 			DataTable t = new DataTable();
@@ -596,6 +613,8 @@ namespace JalveRel.Tests
 			r[2] = "名";
 			r[3] = new string('説', 129);
 			Err(ErrorCode.OverPrgMemo, () => p.UpdateProgram(r));
+			Err(ErrorCode.OverPrgMemo, () => OnePool(new Program()).UpdateProgram(r));
+			Assert.Single(OnePool(new Program()).GetProgramList(prj).Rows);
 		}
 
 		[Fact]
@@ -613,6 +632,16 @@ namespace JalveRel.Tests
 			Assert.DoesNotContain(prj.ToString(), Rows(p.GetProjectList(), "project_id"));
 			Err(ErrorCode.DeleteProject, () => p.DeleteProject(prj));
 			Err(ErrorCode.UpdateProject, () => p.UpdateProject(r));
+
+			// 名前と参加ユーザーの更新は ID・プロジェクト自身の行・バグを残す
+			int user = Lib.NewUser("参加");
+			prj = Lib.NewProject();
+			new Bug().AddBug(Lib.BugRow(prj, Lib.NewProgram(prj, "本体"), "残る"));
+			r[1] = "更新" + Lib.Tag();
+			p.UpdateProject(prj, r[1].ToString(), new[] { -1, user });
+			Assert.Contains(prj + "|" + r[1], Rows(p.GetProjectList(), "project_id", "project_name"));
+			Assert.Equal(new[] { user.ToString() }, Rows(p.GetUserListByPrj(prj), "user_no"));
+			Assert.Equal(2, new Bug().GetNewBugID(prj));
 		}
 
 		[Fact]
@@ -634,7 +663,7 @@ namespace JalveRel.Tests
 			usr.UpdateUserInProject(u1, new[] { -1, p1, p2 });
 			Assert.Equal(new[] { p1.ToString(), p2.ToString() }, Rows(usr.GetProjectListByUser(u1), "project_id").OrderBy(s => s.Length).ThenBy(s => s));
 			Assert.Equal(2, prj.GetProjectListByUser(u1).Rows.Count);
-			Err(ErrorCode.DeleteUser, () => usr.UpdateUserInProject(u1, new[] { p1, 32000 }));
+			Err(ErrorCode.InsertProject, () => usr.UpdateUserInProject(u1, new[] { p1, 32000 }));
 			Assert.Equal(2, usr.GetProjectListByUser(u1).Rows.Count);
 		}
 
@@ -662,8 +691,12 @@ namespace JalveRel.Tests
 			r[6] = "1";
 			r[9] = "1,9";
 			u.UpdateUser(r);
-			Assert.Equal("old|改名|2|20|1|1,9", string.Join("|", Rows(u.GetUserList(), "user_no", "password", "user_name", "permission_id", "page_size", "new_window", "buglist_items")
-				.First(s => s.StartsWith(no + "|")).Split('|').Skip(1)));
+			string[] got = Rows(u.GetUserList(), "user_no", "password", "user_name", "permission_id", "page_size", "new_window", "buglist_items")
+				.First(s => s.StartsWith(no + "|")).Split('|');
+			Assert.Equal("改名|2|20|1|1,9", string.Join("|", got.Skip(2)));
+			// パスワードはソルト付きのハッシュで保存され、同じパスワードで認証できる
+			Assert.Equal(64, got[1].Length);
+			Assert.True(new Account().IsAuthenticate(-1, id, "old"));
 			r[2] = "new";
 			u.UpdateUser(r);
 			Assert.True(new Account().IsAuthenticate(-1, id, "new"));

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Linq;
+using System.Threading.Tasks;
 using JalveRel.BugDBObjects;
 using JalveRel.BugManagerSite;
 using Xunit;
@@ -32,6 +34,21 @@ namespace JalveRel.Tests
 			Assert.Equal(120 * Math.Pow(0.05, Math.Exp(-0.1 * 30)), grow.GetCalcY(30), 0);
 			// 上限の98%に届く日
 			Assert.Equal(51, grow.PoiseX);
+			// 上限を超えない曲線では届く日がない
+			grow.Poise = 1;
+			Task<double> never = Task.Run(() => grow.PoiseX);
+			Assert.Throws<AggregateException>(() => never.Wait(10000));
+		}
+
+		[Fact]
+		public void GrowthCurveSimplexReturnsItsBestVertex()
+		{
+			// 2 点には曲線を合わせられるので、最良の頂点の残差は収束判定の値より小さい
+			Point[] pts = { new Point(2, 81), new Point(4, 119) };
+			GrowthCurve grow = new GrowthCurve();
+			grow.SetOrgData(pts);
+			grow.StartCalc(1, 0);
+			Assert.InRange(pts.Sum(p => Math.Pow(p.Y - grow.GetCalcY(p.X), 2)), 0, grow.Accuracy);
 		}
 
 		[Fact]
