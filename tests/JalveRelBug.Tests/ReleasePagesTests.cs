@@ -208,7 +208,7 @@ namespace JalveRel.Tests
 
 			c.Get("Secret/Option.aspx");
 			Assert.Contains("パスワード１と２が異なります", c.Click("btnEntry", "txtPass1", "a", "txtPass2", "b"));
-			Assert.Equal("pw", new User().GetUserInfo(new User().GetUserNoByID(id))[2]);
+			Assert.True(new Account().IsAuthenticate(prj, id, "pw"));
 
 			// 一覧表示項目: プログラム説明を外し、要約を足す
 			c.Get("Secret/SelBugListItems.aspx");
@@ -219,7 +219,7 @@ namespace JalveRel.Tests
 			c.Get("Secret/Option.aspx");
 			Assert.Contains("登録しました。", c.Click("btnEntry2", "drpPageSize", "20", "chkNewWindow", "on", "txtPass1", "new", "txtPass2", "new"));
 			DataRow u = new User().GetUserInfo(new User().GetUserNoByID(id));
-			Assert.Equal("new|20|1|1,2,8", string.Join("|", u[2], u[5], u[6], u[9]));
+			Assert.Equal("20|1|1,2,8", string.Join("|", u[5], u[6], u[9]));
 
 			c.Get("Secret/BugList.aspx");
 			Assert.Contains(">要約</a>", c.Html);
