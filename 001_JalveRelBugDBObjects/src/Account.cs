@@ -49,7 +49,8 @@ namespace JalveRel.BugDBObjects
 				SqlDataReader reader = command.ExecuteReader();
 				while (reader.Read())
 				{
-					result |= User.HashPassword(password, reader.GetString(0)) == reader.GetString(0);
+					string stored = reader.GetString(0);
+					result |= User.HashPassword(password, stored) == stored;
 				}
 				reader.Close();
 			}
