@@ -213,12 +213,11 @@ namespace JalveRel.Tests
 		{
 			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_JalveRelBugManagerSite/Web.config");
 			string text = File.ReadAllText(config);
-			File.WriteAllText(config, text.Replace("timeout=\"20\"", "timeout=\"1\""));
+			string id = Uniq("se");
+			int prj = Lib.NewProject(Lib.NewUser(id, 1, id));
+			Restart(config, text.Replace("timeout=\"20\"", "timeout=\"1\""), id, prj);
 			try
 			{
-				string id = Uniq("se");
-				int prj = Lib.NewProject(Lib.NewUser(id, 1, id));
-				Thread.Sleep(3000);
 				SiteClient c = new SiteClient();
 				c.SignIn(id, "pw", prj.ToString());
 				c.Get("Secret/Import.aspx");
@@ -232,8 +231,20 @@ namespace JalveRel.Tests
 			}
 			finally
 			{
-				File.WriteAllText(config, text);
+				Restart(config, text, id, prj);
 			}
+		}
+
+		// Web.config を置き換え、サイトが再起動して（セッションが消えて）から戻る。
+		// 待たないと、次のテストのセッションが途中で消える。上書きでは変更の通知が 2 度来て 2 度再起動するので、名前を変えて置く。
+		static void Restart(string config, string text, string id, int prj)
+		{
+			SiteClient c = new SiteClient();
+			c.SignIn(id, "pw", prj.ToString());
+			File.WriteAllText(config + ".new", text);
+			File.Replace(config + ".new", config, null);
+			for (int i = 0; i < 60 && c.Get("Menu.aspx").Contains("value=\"" + prj + "\""); i++)
+				Thread.Sleep(500);
 		}
 	}
 }
