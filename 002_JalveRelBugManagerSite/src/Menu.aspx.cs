@@ -110,9 +110,9 @@ namespace JalveRel.BugManagerSite
                 if (int.Parse(Session["ProjectID"].ToString()) == -1)
                 {
                     Session["CurrentURL"] = "Secret/PrjMainte.aspx";
-                    Response.Redirect("Secret/PrjMainte.aspx");
-                    // Unreachable in practice, since Redirect ends the response by aborting the
-                    // thread, which the catch block also absorbs.
+                    // The response is not ended here: an abort inside this try is not always
+                    // rethrown on Mono, and the caller's own redirect would then replace this one.
+                    Response.Redirect("Secret/PrjMainte.aspx", false);
                     return false;
                 }
             }

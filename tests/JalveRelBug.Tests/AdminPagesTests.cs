@@ -243,6 +243,7 @@ namespace JalveRel.Tests
 			c.SignIn(id, "pw", prj.ToString());
 			File.WriteAllText(config + ".new", text);
 			File.Replace(config + ".new", config, null);
+			Thread.Sleep(2000);	// 再起動の途中に届いた要求は 60 秒待って 504 になる
 			for (int i = 0; i < 60 && c.Get("Menu.aspx").Contains("value=\"" + prj + "\""); i++)
 				Thread.Sleep(500);
 		}
