@@ -44,8 +44,8 @@ namespace JalveRel.BugDBObjects
 		/// 権限詳細情報を取得します。
 		/// </summary>
 		/// <param name="userNo">ユーザーＮｏ</param>
-		/// <param name="fromID">画面ＩＤ</param>
-		public DataTable GetPmsDetail(int userNo, string fromID)
+		/// <param name="formID">画面ＩＤ</param>
+		public DataTable GetPmsDetail(int userNo, string formID)
 		{
 			SqlCommand cmd = new SqlCommand();
 			// userNo is concatenated as an int, so it cannot inject text; only the form ID is sent
@@ -60,7 +60,7 @@ namespace JalveRel.BugDBObjects
 			cmd.Parameters.Add("@FormID", SqlDbType.VarChar);
 			// A null form ID becomes an empty string, so it matches no form instead of failing on
 			// a null parameter.
-			cmd.Parameters["@FormID"].Value = fromID ?? string.Empty;
+			cmd.Parameters["@FormID"].Value = formID ?? string.Empty;
 			return GetDataTable(cmd);
 		}
 

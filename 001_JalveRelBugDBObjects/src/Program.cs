@@ -134,7 +134,7 @@ namespace JalveRel.BugDBObjects
 			SqlCommand cmd = new SqlCommand();
 
 			//バリデーションチェック
-			ValidationDate(row);
+			ValidationData(row);
 
 			// The new id is max+1 within the project, e.g. ids 1, 2 and 5 give 6. Under
 			// ReadUncommitted two concurrent adds can read the same max.
@@ -206,7 +206,7 @@ namespace JalveRel.BugDBObjects
 			try
 			{
 				//バリデーションチェック
-				ValidationDate(row);
+				ValidationData(row);
 
 				trans = conn.BeginTransaction(IsolationLevel.ReadUncommitted);
 
@@ -377,7 +377,7 @@ namespace JalveRel.BugDBObjects
 		/// Name is required; byte counts use code page 932, where a full-width character takes 2
 		/// bytes, so 16 such characters reach the 32 byte limit.
 		/// </summary>
-		private void ValidationDate(DataRow row)
+		private void ValidationData(DataRow row)
 		{
 			//プログラム名必須チェック
 			if (row[PrgColIndex.Name].ToString() == "")

@@ -106,8 +106,8 @@ namespace JalveRel.BugDBObjects
 			{
 				row[1] = row[1].ToString();
 			}
-			// 日付チェック
-			this.ValidationDate(row);
+			// データチェック
+			this.ValidationData(row);
 
 			// 列の追加
 			try
@@ -201,8 +201,8 @@ namespace JalveRel.BugDBObjects
 			SqlTransaction  sqlTran    = null;
 			SqlConnection   sqlConnect = base.OpenConnection();
 			SqlCommand      sqlComm    = new SqlCommand();
-			// 日付チェック
-			this.ValidationDate(row);
+			// データチェック
+			this.ValidationData(row);
 
 			try
 			{
@@ -334,9 +334,9 @@ namespace JalveRel.BugDBObjects
 			table.Columns.Add("ID",           System.Type.GetType("System.String"));
 			table.Columns.Add("Pass",         System.Type.GetType("System.String"));
 			table.Columns.Add("Name",         System.Type.GetType("System.String"));
-			table.Columns.Add("PermissonID",  System.Type.GetType("System.Int16"));
+			table.Columns.Add("PermissionID", System.Type.GetType("System.Int16"));
 			table.Columns.Add("PageSize",     System.Type.GetType("System.Int16"));
-			table.Columns.Add("NewWindos",    System.Type.GetType("System.String"));
+			table.Columns.Add("NewWindow",    System.Type.GetType("System.String"));
 			table.Columns.Add("ProjectID",    System.Type.GetType("System.Int16"));
 			table.Columns.Add("PermissionName", System.Type.GetType("System.String"));
 			table.Columns.Add("BugListItems", System.Type.GetType("System.String"));
@@ -483,7 +483,7 @@ namespace JalveRel.BugDBObjects
 			return Convert.ToBase64String(hash);
 		}
 
-		private void ValidationDate(DataRow row)
+		private void ValidationData(DataRow row)
 		{
 			String strValue;
 			Encoding encode = Encoding.GetEncoding(932);	// Shift-JIS

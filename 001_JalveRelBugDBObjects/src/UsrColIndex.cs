@@ -12,7 +12,7 @@ namespace JalveRel.BugDBObjects
 		public const int Name			= 3;
 		public const int PermissionID	= 4;
 		public const int PageSize		= 5;
-		public const int NewWindos		= 6;
+		public const int NewWindow		= 6;
 		public const int ProjectID		= 7;
 
 		/// <summary>

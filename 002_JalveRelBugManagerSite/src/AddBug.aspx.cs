@@ -102,7 +102,7 @@ namespace JalveRel.BugManagerSite
 				}
 			}
 
-			MyPage.SetPsermission(int.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web フォーム デザイナで生成されたコード

@@ -99,7 +99,7 @@ namespace JalveRel.BugManagerSite {
 			SetData();
 
 			// 各種権限のチェック
-			MyPage.SetPsermission(int.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 		}
 
 #region Web フォーム デザイナで生成されたコード
@@ -323,9 +323,9 @@ namespace JalveRel.BugManagerSite {
             //一時ファイル名からフォルダの情報を取り除く
             string sAttachFileName;
             sAttachFileName = Path.GetFileName(sFileName).Substring(Session.SessionID.ToString().Length + 14);
-			string aa = HttpUtility.UrlEncode(sAttachFileName);
+			string sEncodedName = HttpUtility.UrlEncode(sAttachFileName);
 			Response.ContentType = "application/octet-stream";
-			Response.AppendHeader("Content-Disposition", "attachment;filename=" + aa);
+			Response.AppendHeader("Content-Disposition", "attachment;filename=" + sEncodedName);
 			System.Text.Encoding sjisEnc = System.Text.Encoding.GetEncoding("shift-jis");
 			Response.ContentEncoding = sjisEnc;
 			Response.WriteFile(sFileName);

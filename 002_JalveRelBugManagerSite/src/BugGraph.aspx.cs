@@ -26,7 +26,7 @@ namespace JalveRel.BugManagerSite {
 			Session["Graph"] = -1;
 
 			// 各種権限のチェック
-			MyPage.SetPsermission(int.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 		}
 
 #region Web フォーム デザイナで生成されたコード

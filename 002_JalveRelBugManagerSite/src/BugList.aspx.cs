@@ -50,7 +50,7 @@ namespace JalveRel.BugManagerSite
 			this.BindDataGrid(this.dgrdBugList, "");
 			this.SetFilterDrpList();
 
-			MyPage.SetPsermission(Int32.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(Int32.Parse(Session["UserNo"].ToString()), this);
 			RestoreState();
 		}
 		#region 画面表示状態の保存/復元
@@ -92,16 +92,16 @@ namespace JalveRel.BugManagerSite
 			// An empty result has no row to focus.
 			if(dgrdBugList.Items.Count == 0)
 				return;
-			int hiddenColumnCount = 0;
+			int headerLinkCount = 0;
 			for(int i = 0; i < dgrdBugList.Items[0].Cells.Count; i++) {
 				if(dgrdBugList.Columns[i].HeaderText != "") 
-					hiddenColumnCount++;
+					headerLinkCount++;
 			}
 
 			int linkIndex = dgrdBugList.PageCount;
 			// Example: PageCount 3, CurrentRow 2 and 4 columns with header text give links[3 + 2 +
 			// 4 - 1] = links[8].
-			linkIndex  = linkIndex + (listState.CurrentRow + hiddenColumnCount - 1);
+			linkIndex  = linkIndex + (listState.CurrentRow + headerLinkCount - 1);
 			string strScript = "<script language='javascript'>";
 			strScript += "document.links[" + linkIndex + "].focus();";
 			strScript += "</script>";
@@ -220,13 +220,13 @@ namespace JalveRel.BugManagerSite
 						strScript += "</SCRIPT>\n";
 						this.RegisterClientScriptBlock("ID", strScript);
 
-						int  hiddenColumnCount= 0;
+						int  headerLinkCount= 0;
 						for(int i = 0; i < dgrdBugList.Items[0].Cells.Count; i++) {
 							if(dgrdBugList.Columns[i].HeaderText != "") 
-								hiddenColumnCount++;
+								headerLinkCount++;
 						}
 						int linkIndex = dgrdBugList.PageCount;
-						linkIndex  = linkIndex + (e.Item.ItemIndex + hiddenColumnCount - 1);
+						linkIndex  = linkIndex + (e.Item.ItemIndex + headerLinkCount - 1);
 						strScript = "<script language='javascript'>";
 						strScript += "document.links[" + linkIndex + "].focus();";
 						strScript += "</script>";

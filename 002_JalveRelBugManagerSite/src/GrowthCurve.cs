@@ -166,14 +166,14 @@ namespace JalveRel.BugManagerSite {
 		private double Func(double x_value, double[] p, double[,] fj, int kdif, int i)
 		{
 			if (_model == 1) {
-				return FuncGomperz(x_value, p, fj, kdif, i);
+				return FuncGompertz(x_value, p, fj, kdif, i);
 			}
 			else {
 				return FuncLogistic(x_value, p, fj, kdif, i);
 			}
 		}
 
-		private double FuncGomperz(double x_value, double[] p, double[,] fj, int kdif, int i)
+		private double FuncGompertz(double x_value, double[] p, double[,] fj, int kdif, int i)
 		{
 			// A base of 0 or less is not valid for Pow with a fractional exponent, so a large
 			// constant stands in to push the fit away from it.

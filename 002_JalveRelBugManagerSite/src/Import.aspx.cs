@@ -43,7 +43,7 @@ namespace JalveRel.BugManagerSite {
 				drpProject.Items.Add(new ListItem(dr[1].ToString(), dr[0].ToString()));
 			}
 			p.CloseConnection();
-			MyPage.SetPsermission(int.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 
 		}
 

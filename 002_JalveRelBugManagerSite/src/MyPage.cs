@@ -14,7 +14,7 @@ namespace JalveRel.BugManagerSite
 	/// </summary>
 	public partial class MyPage : System.Web.UI.Page
 	{
-		public static void SetPsermission(int userNo, Page targetPage)
+		public static void SetPermission(int userNo, Page targetPage)
 		{
 			// リクエストされている .aspx ページの名前を取得する
 			string path = targetPage.Request.FilePath.ToString();

@@ -44,7 +44,7 @@ namespace JalveRel.BugManagerSite
                         listRow[1].ToString() ));
             }
             Prg.CloseConnection();
-			MyPage.SetPsermission(Int32.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(Int32.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web フォーム デザイナで生成されたコード

@@ -30,14 +30,14 @@ namespace JalveRel.BugManagerSite
             this.lblErrMsg.Visible = false;
             Permission pms = new Permission();
 
-            DataTable aisTbl = pms.GetPmsID();
-            for (Int32 i=0; i<aisTbl.Rows.Count;i++ )
+            DataTable pmsTbl = pms.GetPmsID();
+            for (Int32 i=0; i<pmsTbl.Rows.Count;i++ )
             {
-                drpPmsID.Items.Add( new ListItem( aisTbl.Rows[i]["permission_id"].ToString()  ));
+                drpPmsID.Items.Add( new ListItem( pmsTbl.Rows[i]["permission_id"].ToString()  ));
             }
 
             DispData(1);
-			MyPage.SetPsermission(Int32.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(Int32.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web フォーム デザイナで生成されたコード
@@ -72,14 +72,14 @@ namespace JalveRel.BugManagerSite
         private void DispData(Int32 pmsID)
         {
             Permission pms = new Permission();
-            DataTable aisTbl = pms.GetPmsHead(pmsID);
-            if (aisTbl.Rows.Count > 0)
+            DataTable pmsTbl = pms.GetPmsHead(pmsID);
+            if (pmsTbl.Rows.Count > 0)
             {
-                this.txtPmsName.Text = aisTbl.Rows[0][1].ToString();
+                this.txtPmsName.Text = pmsTbl.Rows[0][1].ToString();
             }
             else
                 this.txtPmsName.Text = "";
-            this.dlstPms.DataSource = aisTbl;
+            this.dlstPms.DataSource = pmsTbl;
             this.dlstPms.DataBind();
             this.lblErrMsg.Visible = false;
         }

@@ -31,7 +31,7 @@ namespace JalveRel.BugManagerSite
             DataTable prgTbl = prg.GetProgramList( Int32.Parse(this.Session["ProjectID"].ToString()));
             this.dlstProgram.DataSource = prgTbl;
             this.dlstProgram.DataBind();
-			MyPage.SetPsermission(Int32.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(Int32.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web フォーム デザイナで生成されたコード
@@ -68,10 +68,10 @@ namespace JalveRel.BugManagerSite
             prgRow[3] = "プログラム説明";
             prg.AddProgram(prgRow);
             dlstProgram.EditItemIndex = dlstProgram.Items.Count ;
-            DataTable prjTbl = prg.GetProgramList(Int32.Parse(this.Session["ProjectID"].ToString()),0);
+            DataTable prgTbl = prg.GetProgramList(Int32.Parse(this.Session["ProjectID"].ToString()),0);
             this.dlstProgram.SelectedIndex = -1;
-            this.dlstProgram.EditItemIndex = prjTbl.Rows.Count -1;
-            this.dlstProgram.DataSource = prjTbl;
+            this.dlstProgram.EditItemIndex = prgTbl.Rows.Count -1;
+            this.dlstProgram.DataSource = prgTbl;
             this.dlstProgram.DataBind();
         }
 

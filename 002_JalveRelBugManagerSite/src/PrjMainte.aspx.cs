@@ -29,7 +29,7 @@ namespace JalveRel.BugManagerSite
             DataTable prjTbl = prj.GetProjectList();
             this.dlstProject.DataSource = prjTbl;
             this.dlstProject.DataBind();
-			MyPage.SetPsermission(Int32.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(Int32.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web フォーム デザイナで生成されたコード

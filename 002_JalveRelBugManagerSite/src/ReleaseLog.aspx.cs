@@ -55,7 +55,7 @@ namespace JalveRel.BugManagerSite
 			ReleaseLogGridBind(int.Parse(drpProgram.SelectedItem.Value.ToString()));
 
 			// 権限設定
-			MyPage.SetPsermission(int.Parse(Session["UserNo"].ToString()), (Page)this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), (Page)this);
 
 		}
 

@@ -222,7 +222,7 @@ namespace JalveRel.BugManagerSite
 		}
 
 		/// <summary>
-		/// btnSeacrh_Click
+		/// btnSearch_Click
 		/// 
 		/// <<Event handler>>
 		/// 検索ボタンをクリックされた時の処理
@@ -298,26 +298,26 @@ namespace JalveRel.BugManagerSite
 			bsk.CarerID = int.Parse(drpCarer.SelectedItem.Value.ToString());
 
 			// ***** 重要度
-			int[] iCheckItem = new int[lstPriority.Items.Count];
+			int[] iCheckPriority = new int[lstPriority.Items.Count];
 			for(int row = 0; row < lstPriority.Items.Count; row++)
 			{
 				if (lstPriority.Items[row].Selected)
 				{
-					iCheckItem[row] = int.Parse(lstPriority.Items[row].Value.ToString());
+					iCheckPriority[row] = int.Parse(lstPriority.Items[row].Value.ToString());
 				}
 			}
-			bsk.Priority = iCheckItem;
+			bsk.Priority = iCheckPriority;
 
 			// ***** ステータス
-			int[] iCheckItem2 = new int[lstStatus.Items.Count];
+			int[] iCheckStatus = new int[lstStatus.Items.Count];
 			for(int row = 0; row < lstStatus.Items.Count; row++)
 			{
 				if (lstStatus.Items[row].Selected)
 				{
-					iCheckItem2[row] = int.Parse(lstStatus.Items[row].Value.ToString());
+					iCheckStatus[row] = int.Parse(lstStatus.Items[row].Value.ToString());
 				}
 			}
-			bsk.Status = iCheckItem2;
+			bsk.Status = iCheckStatus;
 
 			// ***** 最終更新
 			bsk.LastUpdate = int.Parse(drpXDay.SelectedItem.Value.ToString());

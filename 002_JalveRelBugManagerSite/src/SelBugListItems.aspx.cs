@@ -160,13 +160,13 @@ namespace JalveRel.BugManagerSite
 			if ( sDatBuf != "" )
 			{
 				sDatBuf = sDatBuf.Substring(1);
-				BugListItems obj = new BugListItems( sDatBuf );
+				BugListItems hiddenItems = new BugListItems( sDatBuf );
 
 				// 繰り返し、項目値と表示文字列を返す
-				while ( obj.HasNext() )
+				while ( hiddenItems.HasNext() )
 				{
-					obj.Next();
-					lstAllItems.Items.Add(new ListItem(obj.GetDataField(), obj.GetItemId().ToString()));
+					hiddenItems.Next();
+					lstAllItems.Items.Add(new ListItem(hiddenItems.GetDataField(), hiddenItems.GetItemId().ToString()));
 				}
 			}
 
@@ -175,17 +175,17 @@ namespace JalveRel.BugManagerSite
 
 			sDatBuf = Session["BugListItems"].ToString() ;
 
-			BugListItems obj1 = new BugListItems( sDatBuf );
+			BugListItems shownItems = new BugListItems( sDatBuf );
 			DataRow datRow;
 
 			// 繰り返し、項目値と表示文字列を返す
-			while ( obj1.HasNext() )
+			while ( shownItems.HasNext() )
 			{
-				obj1.Next();
+				shownItems.Next();
 
 				datRow = mdt.NewRow();
-				datRow["item_id"] = obj1.GetItemId();
-				datRow["item_name"] = obj1.GetDataField();
+				datRow["item_id"] = shownItems.GetItemId();
+				datRow["item_name"] = shownItems.GetDataField();
 
 				//行を追加する
 				mdt.Rows.Add(datRow);
@@ -271,18 +271,18 @@ namespace JalveRel.BugManagerSite
 		private void dgrdItems_DeleteCommand(object sender, DataGridCommandEventArgs e)
 		{
 
-			string str1;
-			string str2;
+			string itemID;
+			string itemName;
 
 			// 選んでいたアイテムをリストボックスに再度選択できるように戻しておく
-			str1 = mdt.Rows[e.Item.ItemIndex]["item_id"].ToString();
-			str2 = mdt.Rows[e.Item.ItemIndex]["item_name"].ToString();
+			itemID = mdt.Rows[e.Item.ItemIndex]["item_id"].ToString();
+			itemName = mdt.Rows[e.Item.ItemIndex]["item_name"].ToString();
 
 			// 行削除
 			mdt.Rows[e.Item.ItemIndex].Delete();
 
 			//削除したアイテムをリストボックスに戻す
-			lstAllItems.Items.Add(new ListItem(str2, str1));
+			lstAllItems.Items.Add(new ListItem(itemName, itemID));
 
 			// データテーブルを View state に保存する
 			ViewState[tblItems] = mdt;

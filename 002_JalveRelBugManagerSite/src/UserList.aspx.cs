@@ -51,7 +51,7 @@ namespace JalveRel.BugManagerSite
 				My.SetListIndex(lstUsers, tbl.Rows[i][0].ToString());
 			}
 
-			MyPage.SetPsermission(int.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web フォーム デザイナで生成されたコード

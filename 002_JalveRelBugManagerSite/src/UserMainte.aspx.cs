@@ -31,7 +31,7 @@ namespace JalveRel.BugManagerSite
 			dlstUser.DataSource = tbl;
 			dlstUser.DataBind();
 
-			MyPage.SetPsermission(int.Parse(Session["UserNo"].ToString()), this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web フォーム デザイナで生成されたコード
