@@ -250,8 +250,7 @@ namespace JalveRel.BugManagerSite
 
 		private void btnRefVersion_Click(object sender, System.EventArgs e)
 		{
-			string script = "";
-			script = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value.ToString()), "AddBug.txtVersion", "AddBug.txtComponent");
+			string script = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value.ToString()), "AddBug.txtVersion", "AddBug.txtComponent");
 			RegisterClientScriptBlock("btnRefVersion", script);
 		}
 

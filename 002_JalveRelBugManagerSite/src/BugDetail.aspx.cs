@@ -211,7 +211,7 @@ namespace JalveRel.BugManagerSite {
 			try {
 				// 数値に変換できるか試しておく
 				if (txtCareClocking.Text != "") {
-					float iTest = System.Convert.ToSingle(txtCareClocking.Text);
+					System.Convert.ToSingle(txtCareClocking.Text);
 				}
 			}
 			catch (Exception Ex) {

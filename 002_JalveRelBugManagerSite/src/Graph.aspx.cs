@@ -318,14 +318,13 @@ namespace JalveRel.BugManagerSite {
 			// There is one point per whole day from 0 to maxX-1, sampled from the fitted curve.
 			PointF[]	wpt = new PointF[this.maxX];
 
-			int		i, j, k;
+			int		i, k;
 
 			k = 0;
 			for (i = 0; i < this.maxX; i++) {
-				j = i;
 				k = (int)grow.GetCalcY(i);
 
-				wpt[i].X = Data2Pixel(j, this.maxX, width - rMargin - lMargin - xYobi, lMargin);
+				wpt[i].X = Data2Pixel(i, this.maxX, width - rMargin - lMargin - xYobi, lMargin);
 				wpt[i].Y = Data2Pixel(k, this.maxY, height - bMargin - tMargin - yYobi, bMargin);
 				wpt[i].Y = height - wpt[i].Y;
 			}

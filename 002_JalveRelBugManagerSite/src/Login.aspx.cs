@@ -83,8 +83,6 @@ namespace JalveRel.BugManagerSite
 				Session["NewWindows"] = userInfo[6];
 				Session["BugListItems"] = userInfo[9];
 				
-				string strCookie = key.ToString("d4") + userNo.ToString("d4") + txtUserID.Text;
-				
 				if(key == -1)	// 管理者はメニューに行かないで直接登録ページへ。
 				{
 					FormsAuthentication.SetAuthCookie(txtUserID.Text, false);

@@ -80,9 +80,7 @@ namespace JalveRel.BugManagerSite
 
 		public static string AttachRow2Str(DataRow row)
 		{
-			string rtnStr = "";
-
-			rtnStr = row[4].ToString().Length.ToString("d3");
+			string rtnStr = row[4].ToString().Length.ToString("d3");
 			rtnStr += row[5].ToString().Length.ToString("d3");
 			rtnStr += row[4].ToString();
 			rtnStr += row[5].ToString();
@@ -101,8 +99,7 @@ namespace JalveRel.BugManagerSite
 		//------------------------------------------------------
 		public static string GetVerListScript(int programID, string objName1, string objName2)
 		{
-			string str = "";
-			str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
+			string str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
 			str += "<!--\n";
 			str += "window.open(\"VersionList.aspx";
 			str += "?ProgramID=" + programID.ToString();

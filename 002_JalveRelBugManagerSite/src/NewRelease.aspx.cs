@@ -136,8 +136,7 @@ namespace JalveRel.BugManagerSite
         }
         private void btnRefVersion_Click(Object sender, System.EventArgs e)
         {
-            string OutputStr = "";
-            OutputStr = My.GetVerListScript(Int32.Parse(this.drpProgram.SelectedItem.Value.ToString()),"NewRelease.txtVersion","");
+            string OutputStr = My.GetVerListScript(Int32.Parse(this.drpProgram.SelectedItem.Value.ToString()),"NewRelease.txtVersion","");
             this.RegisterClientScriptBlock("btnRefVersion" , OutputStr);
         }
     }

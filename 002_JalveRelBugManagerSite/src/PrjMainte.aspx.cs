@@ -190,8 +190,7 @@ namespace JalveRel.BugManagerSite
             Label lblPrjName = (Label)e.Item.FindControl("lblProjectName");
 
             Int32 PrjID = Int32.Parse(dlstProject.DataKeys[e.Item.ItemIndex].ToString());
-            string Param ="";
-            Param = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
+            string Param = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
             Param += "<!--\n";
             Param +=  "window.open(\"UserList.aspx";
             Param +=  "?PrjID=" + PrjID;

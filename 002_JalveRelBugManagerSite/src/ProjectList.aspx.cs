@@ -109,10 +109,7 @@ namespace JalveRel.BugManagerSite
 			cUser.UpdateUserInProject(int.Parse(lblUserNo.Text), stTarget);
 
 			//クライアントスクリプト生成
-			string		scptBuf = "";
-				
-			//クライアントスクリプト生成
-			scptBuf  = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
+			string		scptBuf  = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
 			scptBuf += "<!--\n";
 			scptBuf += "window.close();\n";
 			scptBuf += "//-->\n";

@@ -340,9 +340,7 @@ namespace JalveRel.BugManagerSite
 		{
 
 			// クライアント用の script を定義
-			string		scptBuf = "";
-
-			scptBuf = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value.ToString()), "SearchBug.txtVersion", "SearchBug.txtComponent");
+			string		scptBuf = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value.ToString()), "SearchBug.txtVersion", "SearchBug.txtComponent");
 
 			//スクリプトの追加
 			RegisterClientScriptBlock("btnRefVersion",scptBuf); 

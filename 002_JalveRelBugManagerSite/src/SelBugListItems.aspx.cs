@@ -103,10 +103,8 @@ namespace JalveRel.BugManagerSite
 			Session["BugListItems"] = bufStr;
 					
 			// クライアント用の script を定義
-			string		scptBuf = "";
-
 			//スクリプトの生成
-			scptBuf = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
+			string		scptBuf = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
 			scptBuf += "<!--\n";
 			scptBuf += "window.close();\n";
 			scptBuf += "//-->\n";

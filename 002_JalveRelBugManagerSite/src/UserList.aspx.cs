@@ -98,8 +98,7 @@ namespace JalveRel.BugManagerSite
 			p.UpdateUserInProject(int.Parse(lblProjectID.Text), users);
 
 			// × を押したのと同じ挙動を親に返す。
-			string str = "";
-			str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
+			string str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
 			str += "<!--\n";
 			str += "window.close();\n";
 			str += "//-->\n";

@@ -274,8 +274,7 @@ namespace JalveRel.BugManagerSite
 			Label userNoObj = (Label)e.Item.FindControl("lblNo");
 			Label userIDObj = (Label)e.Item.FindControl("lblUserID");
 
-			string str = "";
-			str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
+			string str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
 			str += "<!--\n";
 			str += "window.open(\"ProjectList.aspx";
 			str += "?UserNo=" + userNoObj.Text;

@@ -72,8 +72,7 @@ namespace JalveRel.BugManagerSite
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{
 			// 親ウインドウにスクリプトを返す。
-			string str = "";
-			str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
+			string str = "<SCRIPT LANGUAGE=\"JavaScript\">\n";
 			str += "<!--\n";
 			if(drpVersion.SelectedIndex != -1)
 				str += OpenerObject(ViewState["ObjName1"].ToString()) + ".value = " + JsString(drpVersion.SelectedItem.Text) + ";\n";

@@ -56,8 +56,6 @@ namespace JalveRel.BugManagerSite
 			{
 				return;
 			}
-
-			string name = authTicket.Name;
 		}
 
 		protected void Application_Error(Object sender, EventArgs e)
