@@ -50,9 +50,7 @@ namespace JalveRel.BugDBObjects
 						// バイナリで開く
 						FileStream fs = File.OpenRead(tbl.Rows[i][AttachColIndex.FileName].ToString());
 						BinaryReader br = new BinaryReader(fs);
-						byte[] attachment = new byte[fs.Length];
-						
-						attachment = br.ReadBytes((int)fs.Length);
+						byte[] attachment = br.ReadBytes((int)fs.Length);
 						br.Close();
 						fs.Close();
 

@@ -373,9 +373,8 @@ namespace JalveRel.BugDBObjects
 		private string ToSQL(SqlCommand cmd, string paramName, string itemName, bool andSearch, string searchMoji)
 		{
 			string ret = "";
-			string[] wkMoji = new string[99];
 			char[] separator = new char[]{' ', '　'};
-			wkMoji = searchMoji.Split(separator, 99, StringSplitOptions.RemoveEmptyEntries);
+			string[] wkMoji = searchMoji.Split(separator, 99, StringSplitOptions.RemoveEmptyEntries);
 			if (wkMoji.Length == 0)
 			{
 				wkMoji = new string[]{""};

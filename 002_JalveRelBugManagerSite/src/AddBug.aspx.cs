@@ -173,7 +173,7 @@ namespace JalveRel.BugManagerSite
 				drw[0] = Session["ProjectID"];
 				drw[1] = bugid;
 				drw[3] = lstAttachment.Items[i].Text;
-				DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value.ToString());
+				DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
 				drw[4] = drwAttach[4];
 				drw[5] = drwAttach[5];
 				dtblAttach.Rows.Add(drw);
@@ -224,7 +224,7 @@ namespace JalveRel.BugManagerSite
 			// 添付ファイルをクリア
 			for (int i=0; i<lstAttachment.Items.Count; i++)
 			{
-				DataRow drw = My.Str2AttachRow(lstAttachment.Items[i].Value.ToString());
+				DataRow drw = My.Str2AttachRow(lstAttachment.Items[i].Value);
 				string physicalname = drw[5].ToString();
 				if (physicalname != "" && IsTempFile(physicalname))
 				{
@@ -250,7 +250,7 @@ namespace JalveRel.BugManagerSite
 
 		private void btnRefVersion_Click(object sender, System.EventArgs e)
 		{
-			string script = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value.ToString()), "AddBug.txtVersion", "AddBug.txtComponent");
+			string script = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value), "AddBug.txtVersion", "AddBug.txtComponent");
 			RegisterClientScriptBlock("btnRefVersion", script);
 		}
 
@@ -306,7 +306,7 @@ namespace JalveRel.BugManagerSite
 					DataRow drw;
 					drw = dtbl.NewRow();
 					drw[3] = lstAttachment.Items[i].Text;
-					DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value.ToString());
+					DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
 					drw[4] = drwAttach[4];
 					drw[5] = drwAttach[5];
 					dtbl.Rows.Add(drw);

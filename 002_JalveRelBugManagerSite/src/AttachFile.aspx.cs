@@ -133,7 +133,7 @@ namespace JalveRel.BugManagerSite
 			{
 				if (lstAttachment.Items[i].Selected)
 				{
-					DataRow drw = My.Str2AttachRow(lstAttachment.Items[i].Value.ToString());
+					DataRow drw = My.Str2AttachRow(lstAttachment.Items[i].Value);
 					JalveRel.BugDBObjects.Attachment att = new JalveRel.BugDBObjects.Attachment();
 					att.DeleteAttachment(drw);
 					lstAttachment.Items.Remove(lstAttachment.Items[i]);
@@ -157,7 +157,7 @@ namespace JalveRel.BugManagerSite
 					drw = dtbl.NewRow();
 					drw[0] = Session["ProjectID"];
 					drw[3] = lstAttachment.Items[i].Text;
-					DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value.ToString());
+					DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
 					drw[4] = drwAttach[4];
 					drw[5] = drwAttach[5];
 					drw[1] = drwAttach[1];

@@ -284,7 +284,7 @@ namespace JalveRel.BugManagerSite {
 		private void btnRefVersion_Click(object sender, System.EventArgs e) {
 			string sScript;
 
-			sScript = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value.ToString()), "BugDetail.txtVersion", "BugDetail.txtComponent");
+			sScript = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value), "BugDetail.txtVersion", "BugDetail.txtComponent");
 
 			RegisterClientScriptBlock("btnRefVersion", sScript);
 		}
@@ -322,7 +322,7 @@ namespace JalveRel.BugManagerSite {
 			// ダウンロード処理
             //一時ファイル名からフォルダの情報を取り除く
             string sAttachFileName;
-            sAttachFileName = Path.GetFileName(sFileName).Substring(Session.SessionID.ToString().Length + 14);
+            sAttachFileName = Path.GetFileName(sFileName).Substring(Session.SessionID.Length + 14);
 			string sEncodedName = HttpUtility.UrlEncode(sAttachFileName);
 			Response.ContentType = "application/octet-stream";
 			Response.AppendHeader("Content-Disposition", "attachment;filename=" + sEncodedName);
@@ -423,7 +423,7 @@ namespace JalveRel.BugManagerSite {
 				dr = bInstance.NewRow();
 
 				dr[0] = Session["ProjectID"];
-				dr[1] = int.Parse(lblBugID.Text.ToString());
+				dr[1] = int.Parse(lblBugID.Text);
 				dr[3] = drpProgram.SelectedItem.Value;
 				dr[6] = txtVersion.Text;
 				dr[7] = txtComponent.Text;
@@ -473,7 +473,7 @@ namespace JalveRel.BugManagerSite {
 
 					// DBから取得していなければ新規で追加された添付ファイルだけど、
 					// これは既にファイルの内容を持っているので、AttachRowのDetailを元に格納する
-					DataRow drAttach = My.Str2AttachRow(lstAttachment.Items[i].Value.ToString());
+					DataRow drAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
 					
 					dr[4] = drAttach[4];// データタイプを格納
 					dr[5] = drAttach[5];// ファイル名を格納

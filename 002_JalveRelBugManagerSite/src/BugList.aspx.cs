@@ -140,7 +140,7 @@ namespace JalveRel.BugManagerSite
 					if(bli.GetFormatString() != "") {
 						// Date columns are listed in their yy/MM/dd form, so the choices show the
 						// displayed text.
-						dispVal = String.Format(bli.GetFormatString(), rowView[dv.Sort]).ToString();
+						dispVal = String.Format(bli.GetFormatString(), rowView[dv.Sort]);
 					} else {
 						dispVal = rowView[dv.Sort].ToString();
 					}
@@ -367,13 +367,13 @@ namespace JalveRel.BugManagerSite
 						and += " and ";
 					// Single quotes are doubled so that a value containing ' stays one RowFilter
 					// string literal.
-					dv.RowFilter += and + bli.GetDataField() + "='" + drpFilter[drpIdx].Items[drpFilter[drpIdx].SelectedIndex].Value.ToString().Replace("'", "''") + "'";
+					dv.RowFilter += and + bli.GetDataField() + "='" + drpFilter[drpIdx].Items[drpFilter[drpIdx].SelectedIndex].Value.Replace("'", "''") + "'";
 				}
 				drpIdx++;
 			}
 
 			// 最終ページが定義数を上回ったら0ベースに戻す
-			if(grid.CurrentPageIndex >= Math.Ceiling((double)((double)dv.Count / (double)grid.PageSize))) 
+			if(grid.CurrentPageIndex >= Math.Ceiling((double)dv.Count / grid.PageSize)) 
 				grid.CurrentPageIndex = 0;
 
 			grid.DataSource = dv;

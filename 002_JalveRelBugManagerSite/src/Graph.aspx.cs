@@ -20,12 +20,12 @@ namespace JalveRel.BugManagerSite {
 
 		//グラフ描画エリアのマージン
 		private const int lMargin = 50;
+		private const int rMargin = 30;
+		private const int tMargin = 30;
 		/// <summary>
 		/// The 200-pixel bottom margin leaves room for the totals box and legend that DrawBugCnt
 		/// draws at y = 500.
 		/// </summary>
-		private const int rMargin = 30;
-		private const int tMargin = 30;
 		private const int bMargin = 200;	//グラフの下は図の説明を記載するエリア
 
 		//グラフ描画エリアのサイズ
@@ -232,7 +232,7 @@ namespace JalveRel.BugManagerSite {
 				return 0;
 			// The integer arithmetic truncates, for example data 5, scale 600 and maxData 7 give
 			// 428 plus the origin.
-			return (int)(data * scale / maxData) + origin;
+			return data * scale / maxData + origin;
 		}
 
 		/// <summary>

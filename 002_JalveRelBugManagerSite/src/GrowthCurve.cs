@@ -488,11 +488,11 @@ namespace JalveRel.BugManagerSite {
 			// trial points.
 			c = (u + 1);
             
-			a1 = 2.0 / (u * 1.0);
-			a2 = 3.0 / (u * 1.0);
+			a1 = 2.0 / u;
+			a2 = 3.0 / u;
 
-			b = (c + 1.0) / (u * 1.0);
-			b1 = (2.0 * c + 1.0) / (u * 1.0);
+			b = (c + 1.0) / u;
+			b1 = (2.0 * c + 1.0) / u;
 
 			for (k1 = 1; k1 <= u + 1; k1++) {
 				for (i1 = 1; i1 <= u; i1++) {
@@ -568,7 +568,7 @@ namespace JalveRel.BugManagerSite {
 				else if (xg[k2 - 1] > xg[i1]) {
 					k2 += 1;
 					for (i = 0; i < u; i++) {
-						xx[i, k2 - 1] = res[i] / (c * 1.0);
+						xx[i, k2 - 1] = res[i] / c;
 						param[i] = xx[i, k2 - 1];
 					}
 

@@ -64,16 +64,16 @@ namespace JalveRel.BugManagerSite
 			Attachment a = new Attachment();
 			DataRow row = a.NewRow();
 
-			int fNameLen = int.Parse(val.ToString().Substring(0, 3));
-			int linkLen =  int.Parse(val.ToString().Substring(3, 3));
+			int fNameLen = int.Parse(val.Substring(0, 3));
+			int linkLen =  int.Parse(val.Substring(3, 3));
 
-			row[4] = val.ToString().Substring(6, fNameLen);
-			row[5] = val.ToString().Substring(6+fNameLen, linkLen);
+			row[4] = val.Substring(6, fNameLen);
+			row[5] = val.Substring(6+fNameLen, linkLen);
 			if(linkLen == 0)
 			{
-				row[0] = val.ToString().Substring(6+fNameLen+linkLen, 3);
-				row[1] = val.ToString().Substring(6+fNameLen+linkLen+3, 6);
-				row[2] = val.ToString().Substring(6+fNameLen+linkLen+9, 3);
+				row[0] = val.Substring(6+fNameLen+linkLen, 3);
+				row[1] = val.Substring(6+fNameLen+linkLen+3, 6);
+				row[2] = val.Substring(6+fNameLen+linkLen+9, 3);
 			}
 			return row;
 		}

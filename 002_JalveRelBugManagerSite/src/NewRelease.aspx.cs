@@ -120,7 +120,7 @@ namespace JalveRel.BugManagerSite
             }
             catch(Exception ex)
             {
-                this.lblErrMsg.Text = ex.Message.ToString();       
+                this.lblErrMsg.Text = ex.Message;       
                 this.lblErrMsg.Visible = true;       
                 return;
             }
@@ -136,7 +136,7 @@ namespace JalveRel.BugManagerSite
         }
         private void btnRefVersion_Click(Object sender, System.EventArgs e)
         {
-            string OutputStr = My.GetVerListScript(Int32.Parse(this.drpProgram.SelectedItem.Value.ToString()),"NewRelease.txtVersion","");
+            string OutputStr = My.GetVerListScript(Int32.Parse(this.drpProgram.SelectedItem.Value),"NewRelease.txtVersion","");
             this.RegisterClientScriptBlock("btnRefVersion" , OutputStr);
         }
     }

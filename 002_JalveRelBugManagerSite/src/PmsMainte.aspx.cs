@@ -67,7 +67,7 @@ namespace JalveRel.BugManagerSite
 
 		private void  drpPmsID_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-            DispData(Int32.Parse(this.drpPmsID.SelectedItem.Value.ToString()));
+            DispData(Int32.Parse(this.drpPmsID.SelectedItem.Value));
 		}
         private void DispData(Int32 pmsID)
         {
@@ -110,7 +110,7 @@ namespace JalveRel.BugManagerSite
 
         private void btnCancel_Click(Object sender, System.EventArgs e)
         {
-            DispData(Int32.Parse(this.drpPmsID.SelectedItem.Value.ToString()));
+            DispData(Int32.Parse(this.drpPmsID.SelectedItem.Value));
         }
 
     }

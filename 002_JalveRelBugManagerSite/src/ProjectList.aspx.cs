@@ -96,7 +96,7 @@ namespace JalveRel.BugManagerSite
 				if ( lstProject.Items[row].Selected )
 				{
 					// プロジェクトNoを取得
-					stTarget[row] = int.Parse(lstProject.Items[row].Value.ToString());
+					stTarget[row] = int.Parse(lstProject.Items[row].Value);
 				}
 				else
 				{

@@ -52,10 +52,10 @@ namespace JalveRel.BugManagerSite
 			cProg.CloseConnection();
 
 			//リリースログのグリッドデータを表示
-			ReleaseLogGridBind(int.Parse(drpProgram.SelectedItem.Value.ToString()));
+			ReleaseLogGridBind(int.Parse(drpProgram.SelectedItem.Value));
 
 			// 権限設定
-			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), (Page)this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 
 		}
 
@@ -114,11 +114,11 @@ namespace JalveRel.BugManagerSite
 			//チェックがセットされているものを調査
 			for (int i = 0; i < dlstRelLog.Items.Count; i++ )
 			{
-				if ( ((CheckBox)dlstRelLog.Items[i].FindControl("chkSelected")).Checked.ToString() == "True" )
+				if ( ((CheckBox)dlstRelLog.Items[i].FindControl("chkSelected")).Checked )
 				{
 					c ++;
-					int programID = int.Parse(((System.Web.UI.WebControls.Label)dlstRelLog.Items[i].FindControl("lblProgramID")).Text.ToString() );
-					DateTime relDate = DateTime.Parse(((System.Web.UI.WebControls.Label)dlstRelLog.Items[i].FindControl("lblRelDate")).Text.ToString() );
+					int programID = int.Parse(((System.Web.UI.WebControls.Label)dlstRelLog.Items[i].FindControl("lblProgramID")).Text );
+					DateTime relDate = DateTime.Parse(((System.Web.UI.WebControls.Label)dlstRelLog.Items[i].FindControl("lblRelDate")).Text );
 
 					//検索キーにセット
 					if ( c == 1)
@@ -130,7 +130,7 @@ namespace JalveRel.BugManagerSite
 					{
 						if ( bsk.ProgramID == -1 )
 						{
-							bsk.ProgramID = int.Parse(((System.Web.UI.WebControls.Label)dlstRelLog.Items[i].FindControl("lblProgramID")).Text.ToString());
+							bsk.ProgramID = int.Parse(((System.Web.UI.WebControls.Label)dlstRelLog.Items[i].FindControl("lblProgramID")).Text);
 						}
 						else
 						{
@@ -168,7 +168,7 @@ namespace JalveRel.BugManagerSite
 		private void drpProgram_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			//リリースログのグリッドデータを表示
-			ReleaseLogGridBind(int.Parse(drpProgram.SelectedItem.Value.ToString()));
+			ReleaseLogGridBind(int.Parse(drpProgram.SelectedItem.Value));
 		}
 		
 	}

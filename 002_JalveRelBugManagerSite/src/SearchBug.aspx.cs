@@ -235,11 +235,11 @@ namespace JalveRel.BugManagerSite
 			BugSearchKey bsk = new BugSearchKey();
 
 			// ***** バグ ID
-			if (txtBugID1.Text.ToString() != "")
+			if (txtBugID1.Text != "")
 			{
 				try
 				{ 
-					bsk.BugID1 = int.Parse(txtBugID1.Text.ToString());
+					bsk.BugID1 = int.Parse(txtBugID1.Text);
 				}
 				catch (Exception)
 				{
@@ -250,11 +250,11 @@ namespace JalveRel.BugManagerSite
 			}		
 
 			// ***** バグ ID
-			if (txtBugID2.Text.ToString() != "")
+			if (txtBugID2.Text != "")
 			{
 				try
 				{ 
-					bsk.BugID2 = int.Parse(txtBugID2.Text.ToString());
+					bsk.BugID2 = int.Parse(txtBugID2.Text);
 				}
 				catch (Exception)
 				{
@@ -278,7 +278,7 @@ namespace JalveRel.BugManagerSite
 
 
 			// ***** プログラム
-			bsk.ProgramID = int.Parse(drpProgram.SelectedItem.Value.ToString());
+			bsk.ProgramID = int.Parse(drpProgram.SelectedItem.Value);
 
 			// ***** バージョン
 			bsk.Version = txtVersion.Text;
@@ -295,7 +295,7 @@ namespace JalveRel.BugManagerSite
 			bsk.DetailAndSearch = rdoAND2.Checked;
 
 			// ***** 担当者
-			bsk.CarerID = int.Parse(drpCarer.SelectedItem.Value.ToString());
+			bsk.CarerID = int.Parse(drpCarer.SelectedItem.Value);
 
 			// ***** 重要度
 			int[] iCheckPriority = new int[lstPriority.Items.Count];
@@ -303,7 +303,7 @@ namespace JalveRel.BugManagerSite
 			{
 				if (lstPriority.Items[row].Selected)
 				{
-					iCheckPriority[row] = int.Parse(lstPriority.Items[row].Value.ToString());
+					iCheckPriority[row] = int.Parse(lstPriority.Items[row].Value);
 				}
 			}
 			bsk.Priority = iCheckPriority;
@@ -314,13 +314,13 @@ namespace JalveRel.BugManagerSite
 			{
 				if (lstStatus.Items[row].Selected)
 				{
-					iCheckStatus[row] = int.Parse(lstStatus.Items[row].Value.ToString());
+					iCheckStatus[row] = int.Parse(lstStatus.Items[row].Value);
 				}
 			}
 			bsk.Status = iCheckStatus;
 
 			// ***** 最終更新
-			bsk.LastUpdate = int.Parse(drpXDay.SelectedItem.Value.ToString());
+			bsk.LastUpdate = int.Parse(drpXDay.SelectedItem.Value);
 
 			// ***** 担当者未入力チェックボックスの確認
 			bsk.CarerUnEntry = chkCarerIsNull.Checked;
@@ -340,7 +340,7 @@ namespace JalveRel.BugManagerSite
 		{
 
 			// クライアント用の script を定義
-			string		scptBuf = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value.ToString()), "SearchBug.txtVersion", "SearchBug.txtComponent");
+			string		scptBuf = My.GetVerListScript(int.Parse(drpProgram.SelectedItem.Value), "SearchBug.txtVersion", "SearchBug.txtComponent");
 
 			//スクリプトの追加
 			RegisterClientScriptBlock("btnRefVersion",scptBuf); 

@@ -26,7 +26,7 @@ namespace JalveRel.BugManagerSite
 			drpKubun_SelectedIndexChanged(sender, e);
 
 			// 権限設定
-			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), (Page)this);
+			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);
 		}
 
 		#region Web Form デザイナで生成されたコード 

@@ -86,7 +86,7 @@ namespace JalveRel.BugManagerSite
 			{
 				if(lstUsers.Items[i].Selected)
 				{
-					users[i] = int.Parse(lstUsers.Items[i].Value.ToString());
+					users[i] = int.Parse(lstUsers.Items[i].Value);
 				}
 				else
 				{
