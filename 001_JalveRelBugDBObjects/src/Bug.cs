@@ -21,7 +21,7 @@ namespace JalveRel.BugDBObjects
 			SqlCommand cmd = new SqlCommand();
 			
 			// INSERT
-			int newID = this.GetNewBugID(int.Parse(row[0].ToString()), trans, connection);
+			int newID = this.GetNewBugID(int.Parse(row[BugColIndex.ProjectID].ToString()), trans, connection);
 
 			// Validation
 			this.ValidationData(row);
@@ -58,35 +58,35 @@ namespace JalveRel.BugDBObjects
 				cmd.Parameters.Add("@CheckerID"	   ,SqlDbType.Int);
 				cmd.Parameters.Add("@CheckDate"	   ,SqlDbType.DateTime);
 				cmd.Parameters.Add("@CheckComment" ,SqlDbType.VarChar);
-				cmd.Parameters["@ProjectID"   ].Value = row[0];
+				cmd.Parameters["@ProjectID"   ].Value = row[BugColIndex.ProjectID];
 				cmd.Parameters["@ID"		  ].Value = newID;
-				if (row[2].ToString() != "") 
+				if (row[BugColIndex.FindDate].ToString() != "") 
 				{
-					cmd.Parameters["@FindDate"].Value = row[2];
+					cmd.Parameters["@FindDate"].Value = row[BugColIndex.FindDate];
 				}
 				else
 				{
 					cmd.Parameters["@FindDate"].Value = System.DateTime.Now;
 				}
-				cmd.Parameters["@ProgramID"   ].Value = row[3];
-				cmd.Parameters["@Version"	  ].Value = row[6];
-				cmd.Parameters["@Component"	  ].Value = row[7];
-				cmd.Parameters["@Summary"	  ].Value = row[8];
-				cmd.Parameters["@Detail" 	  ].Value = row[9];
-				cmd.Parameters["@FinderID"	  ].Value = row[10];
-				cmd.Parameters["@PriorityID"  ].Value = row[14];
-				cmd.Parameters["@StatusID"	  ].Value = row[12];
-				cmd.Parameters["@RelationBug" ].Value = row[16];
-				cmd.Parameters["@CarerID"	  ].Value = row[17];
-				cmd.Parameters["@Deadline"	  ].Value = row[28];
-				cmd.Parameters["@Cause" 	  ].Value = row[19];
-				cmd.Parameters["@CareDetail"  ].Value = row[20];
-				cmd.Parameters["@CareClocking"].Value = row[21];
-				cmd.Parameters["@CareDate"	  ].Value = row[22];
-				cmd.Parameters["@OkFlg"		  ].Value = row[23];
-				cmd.Parameters["@CheckerID"	  ].Value = row[24];
-				cmd.Parameters["@CheckDate"	  ].Value = row[26];
-				cmd.Parameters["@CheckComment"].Value = row[27];
+				cmd.Parameters["@ProgramID"   ].Value = row[BugColIndex.ProgramID];
+				cmd.Parameters["@Version"	  ].Value = row[BugColIndex.Version];
+				cmd.Parameters["@Component"	  ].Value = row[BugColIndex.Component];
+				cmd.Parameters["@Summary"	  ].Value = row[BugColIndex.Summary];
+				cmd.Parameters["@Detail" 	  ].Value = row[BugColIndex.Detail];
+				cmd.Parameters["@FinderID"	  ].Value = row[BugColIndex.FinderID];
+				cmd.Parameters["@PriorityID"  ].Value = row[BugColIndex.PriorityID];
+				cmd.Parameters["@StatusID"	  ].Value = row[BugColIndex.StatusID];
+				cmd.Parameters["@RelationBug" ].Value = row[BugColIndex.RelationBug];
+				cmd.Parameters["@CarerID"	  ].Value = row[BugColIndex.CarerID];
+				cmd.Parameters["@Deadline"	  ].Value = row[BugColIndex.Deadline];
+				cmd.Parameters["@Cause" 	  ].Value = row[BugColIndex.Cause];
+				cmd.Parameters["@CareDetail"  ].Value = row[BugColIndex.CareDetail];
+				cmd.Parameters["@CareClocking"].Value = row[BugColIndex.CareClocking];
+				cmd.Parameters["@CareDate"	  ].Value = row[BugColIndex.CareDate];
+				cmd.Parameters["@OkFlg"		  ].Value = row[BugColIndex.OkFlg];
+				cmd.Parameters["@CheckerID"	  ].Value = row[BugColIndex.CheckerID];
+				cmd.Parameters["@CheckDate"	  ].Value = row[BugColIndex.CheckDate];
+				cmd.Parameters["@CheckComment"].Value = row[BugColIndex.CheckComment];
 				if (cmd.ExecuteNonQuery() == 0)
 				{
 					throw new BugDBException(ErrorCode.InsertBug); 
@@ -107,7 +107,7 @@ namespace JalveRel.BugDBObjects
 			{
 				trans = connection.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);
 
-				row[12] = 1;
+				row[BugColIndex.StatusID] = 1;
 				int ret = this.AddBug(row, trans, connection);
 
 				trans.Commit();
@@ -572,27 +572,27 @@ namespace JalveRel.BugDBObjects
 				cmd.Parameters.Add("@CheckDate"	   ,SqlDbType.DateTime);
 				cmd.Parameters.Add("@CheckComment" ,SqlDbType.VarChar);
 				cmd.Parameters.Add("@LastUpdate"   ,SqlDbType.DateTime);
-				cmd.Parameters["@ProjectID"   ].Value = row[0];
-				cmd.Parameters["@ID"		  ].Value = row[1];
-				cmd.Parameters["@ProgramID"   ].Value = row[3];
-				cmd.Parameters["@Version"	  ].Value = row[6];
-				cmd.Parameters["@Component"	  ].Value = row[7];
-				cmd.Parameters["@Summary"	  ].Value = row[8];
-				cmd.Parameters["@Detail" 	  ].Value = row[9];
-				cmd.Parameters["@FinderID"	  ].Value = row[10];
-				cmd.Parameters["@PriorityID"  ].Value = row[14];
-				cmd.Parameters["@StatusID"	  ].Value = row[12];
-				cmd.Parameters["@RelationBug" ].Value = row[16];
-				cmd.Parameters["@CarerID"	  ].Value = row[17];
-				cmd.Parameters["@Deadline"	  ].Value = row[28];
-				cmd.Parameters["@Cause" 	  ].Value = row[19];
-				cmd.Parameters["@CareDetail"  ].Value = row[20];
-				cmd.Parameters["@CareClocking"].Value = row[21];
-				cmd.Parameters["@CareDate"	  ].Value = row[22];
-				cmd.Parameters["@OkFlg"		  ].Value = row[23];
-				cmd.Parameters["@CheckerID"	  ].Value = row[24];
-				cmd.Parameters["@CheckDate"	  ].Value = row[26];
-				cmd.Parameters["@CheckComment"].Value = row[27];
+				cmd.Parameters["@ProjectID"   ].Value = row[BugColIndex.ProjectID];
+				cmd.Parameters["@ID"		  ].Value = row[BugColIndex.BugID];
+				cmd.Parameters["@ProgramID"   ].Value = row[BugColIndex.ProgramID];
+				cmd.Parameters["@Version"	  ].Value = row[BugColIndex.Version];
+				cmd.Parameters["@Component"	  ].Value = row[BugColIndex.Component];
+				cmd.Parameters["@Summary"	  ].Value = row[BugColIndex.Summary];
+				cmd.Parameters["@Detail" 	  ].Value = row[BugColIndex.Detail];
+				cmd.Parameters["@FinderID"	  ].Value = row[BugColIndex.FinderID];
+				cmd.Parameters["@PriorityID"  ].Value = row[BugColIndex.PriorityID];
+				cmd.Parameters["@StatusID"	  ].Value = row[BugColIndex.StatusID];
+				cmd.Parameters["@RelationBug" ].Value = row[BugColIndex.RelationBug];
+				cmd.Parameters["@CarerID"	  ].Value = row[BugColIndex.CarerID];
+				cmd.Parameters["@Deadline"	  ].Value = row[BugColIndex.Deadline];
+				cmd.Parameters["@Cause" 	  ].Value = row[BugColIndex.Cause];
+				cmd.Parameters["@CareDetail"  ].Value = row[BugColIndex.CareDetail];
+				cmd.Parameters["@CareClocking"].Value = row[BugColIndex.CareClocking];
+				cmd.Parameters["@CareDate"	  ].Value = row[BugColIndex.CareDate];
+				cmd.Parameters["@OkFlg"		  ].Value = row[BugColIndex.OkFlg];
+				cmd.Parameters["@CheckerID"	  ].Value = row[BugColIndex.CheckerID];
+				cmd.Parameters["@CheckDate"	  ].Value = row[BugColIndex.CheckDate];
+				cmd.Parameters["@CheckComment"].Value = row[BugColIndex.CheckComment];
 				cmd.Parameters["@LastUpdate"  ].Value = System.DateTime.Now;
 				if (cmd.ExecuteNonQuery() == 0)
 				{
@@ -855,20 +855,20 @@ namespace JalveRel.BugDBObjects
 					int programID = program.GetProgramIDByName(projectID, (string)row["program_name"], trans, connection);
 					if (programID == -1)
 					{
-						prgRow[0] = projectID;
-						prgRow[2] = row["program_name"];
-						prgRow[3] = row["program_memo"];
+						prgRow[PrgColIndex.ProjectID] = projectID;
+						prgRow[PrgColIndex.Name] = row["program_name"];
+						prgRow[PrgColIndex.Memo] = row["program_memo"];
 						programID = program.AddProgram(prgRow, trans, connection);
 					}
 					// →ユーザマスタ（発見者）
 					int finderID = user.GetUserIDByName((string)row["finder"], trans, connection);
 					if (finderID == -1)
 					{
-						usrRow[3] = row["finder"]; //名前
-						usrRow[2] = "";
-						usrRow[1] = ""; //ユーザID（空で自動採番）
-						usrRow[5] = 10;
-						usrRow[6] = "0";
+						usrRow[UsrColIndex.Name] = row["finder"]; //名前
+						usrRow[UsrColIndex.Pass] = "";
+						usrRow[UsrColIndex.ID] = ""; //ユーザID（空で自動採番）
+						usrRow[UsrColIndex.PageSize] = 10;
+						usrRow[UsrColIndex.NewWindow] = "0";
 						finderID = user.AddUser(usrRow, trans, connection);
 					}
 					// →優先度
@@ -887,22 +887,22 @@ namespace JalveRel.BugDBObjects
 					int carerID = user.GetUserIDByName((string)row["carer"], trans, connection);
 					if (carerID == -1)
 					{
-						usrRow[3] = row["carer"]; //名前
-						usrRow[2] = "";
-						usrRow[1] = ""; //ユーザID（空で自動採番）
-						usrRow[5] = 10;
-						usrRow[6] = "0";
+						usrRow[UsrColIndex.Name] = row["carer"]; //名前
+						usrRow[UsrColIndex.Pass] = "";
+						usrRow[UsrColIndex.ID] = ""; //ユーザID（空で自動採番）
+						usrRow[UsrColIndex.PageSize] = 10;
+						usrRow[UsrColIndex.NewWindow] = "0";
 						carerID = user.AddUser(usrRow, trans, connection);
 					}
 					// →ユーザマスタ（確認者）
 					int checkerID = user.GetUserIDByName((string)row["checker"], trans, connection);
 					if (checkerID == -1)
 					{
-						usrRow[3] = row["checker"]; //名前
-						usrRow[2] = "";
-						usrRow[1] = ""; //ユーザID（空で自動採番）
-						usrRow[5] = 10;
-						usrRow[6] = "0";
+						usrRow[UsrColIndex.Name] = row["checker"]; //名前
+						usrRow[UsrColIndex.Pass] = "";
+						usrRow[UsrColIndex.ID] = ""; //ユーザID（空で自動採番）
+						usrRow[UsrColIndex.PageSize] = 10;
+						usrRow[UsrColIndex.NewWindow] = "0";
 						checkerID = user.AddUser(usrRow, trans, connection);
 					}
 					// →確認OKフラグ
@@ -916,38 +916,38 @@ namespace JalveRel.BugDBObjects
 						okFlg = 0;
 					}
 
-					bugRow[0]  = projectID;
+					bugRow[BugColIndex.ProjectID]  = projectID;
 					if (IsDate(row["find_date"]))
 					{
-						bugRow[2]  = MyNVL(row["find_date"]);
+						bugRow[BugColIndex.FindDate]  = MyNVL(row["find_date"]);
 					}
 					else
 					{
 						throw new BugDBException(ErrorCode.FindDateIsNoDate);
 					}
-					bugRow[3]  = programID;
-					bugRow[6]  = row["version"];
-					bugRow[7]  = row["component"];
-					bugRow[8]  = row["summary"];
-					bugRow[9]  = row["detail"];
-					bugRow[10] = finderID;
-					bugRow[14] = priorityID;
-					bugRow[12] = statusID;
-					bugRow[16] = row["relation_bug"];
-					bugRow[17] = carerID;
+					bugRow[BugColIndex.ProgramID]  = programID;
+					bugRow[BugColIndex.Version]  = row["version"];
+					bugRow[BugColIndex.Component]  = row["component"];
+					bugRow[BugColIndex.Summary]  = row["summary"];
+					bugRow[BugColIndex.Detail]  = row["detail"];
+					bugRow[BugColIndex.FinderID] = finderID;
+					bugRow[BugColIndex.PriorityID] = priorityID;
+					bugRow[BugColIndex.StatusID] = statusID;
+					bugRow[BugColIndex.RelationBug] = row["relation_bug"];
+					bugRow[BugColIndex.CarerID] = carerID;
 					if (IsDate(row["deadline"]))
 					{
-						bugRow[28] = MyNVL(row["deadline"]);
+						bugRow[BugColIndex.Deadline] = MyNVL(row["deadline"]);
 					}
 					else
 					{
 						throw new BugDBException(ErrorCode.DeadlineIsNoDate);
 					}
-					bugRow[19]  = row["cause"];
-					bugRow[20] = row["care_detail"];
+					bugRow[BugColIndex.Cause]  = row["cause"];
+					bugRow[BugColIndex.CareDetail] = row["care_detail"];
 					if (IsNumeric(row["care_clocking"]))
 					{
-						bugRow[21] = MyNVL(row["care_clocking"]);
+						bugRow[BugColIndex.CareClocking] = MyNVL(row["care_clocking"]);
 					}
 					else
 					{
@@ -955,23 +955,23 @@ namespace JalveRel.BugDBObjects
 					}
 					if (IsDate(row["care_date"]))
 					{
-						bugRow[22] = MyNVL(row["care_date"]);
+						bugRow[BugColIndex.CareDate] = MyNVL(row["care_date"]);
 					}
 					else
 					{
 						throw new BugDBException(ErrorCode.CareDateIsNoDate);
 					}
-					bugRow[23] = okFlg;
-					bugRow[24] = checkerID;
+					bugRow[BugColIndex.OkFlg] = okFlg;
+					bugRow[BugColIndex.CheckerID] = checkerID;
 					if (IsDate(row["check_date"]))
 					{
-						bugRow[26] = MyNVL(row["check_date"]);
+						bugRow[BugColIndex.CheckDate] = MyNVL(row["check_date"]);
 					}
 					else
 					{
 						throw new BugDBException(ErrorCode.CheckDateIsNoDate);
 					}
-					bugRow[27] = row["comment"];
+					bugRow[BugColIndex.CheckComment] = row["comment"];
 
 					this.AddBug(bugRow, trans, connection);
 				}
@@ -1041,21 +1041,21 @@ namespace JalveRel.BugDBObjects
 		private void ValidationData(DataRow row)
 		{
 			// ◇プログラム→未選択禁止
-			if (int.Parse(row[3].ToString()) < 0)
+			if (int.Parse(row[BugColIndex.ProgramID].ToString()) < 0)
 			{
 				throw new BugDBException(ErrorCode.NoSelectPrg);
 			}
 			// ◇要約→未入力禁止
-			if (row[8].ToString().Length == 0)
+			if (row[BugColIndex.Summary].ToString().Length == 0)
 			{
 				throw new BugDBException(ErrorCode.NoneSummary);
 			}
 			// ◇対処にかかった時間→数字のみ
 			try
 			{
-				if (row[21].ToString() != "")
+				if (row[BugColIndex.CareClocking].ToString() != "")
 				{
-					Convert.ToSingle(row[21].ToString());
+					Convert.ToSingle(row[BugColIndex.CareClocking].ToString());
 				}
 			}
 			catch (Exception)
@@ -1065,49 +1065,49 @@ namespace JalveRel.BugDBObjects
 			// ◇バージョン　16byte以下
 			string wk = "";
 			System.Text.Encoding sjisEnc = System.Text.Encoding.GetEncoding(932);
-			wk = row[6].ToString();
+			wk = row[BugColIndex.Version].ToString();
 			if (sjisEnc.GetByteCount(wk) > 16)
 			{
 				throw new BugDBException(ErrorCode.OverVersion);
 			}
 			// ◇コンポーネント　32byte以下
-			wk = row[7].ToString();
+			wk = row[BugColIndex.Component].ToString();
 			if (sjisEnc.GetByteCount(wk) > 32)
 			{
 				throw new BugDBException(ErrorCode.OverComponent);
 			}
 			// ◇要約　200byte以下
-			wk = row[8].ToString();
+			wk = row[BugColIndex.Summary].ToString();
 			if (sjisEnc.GetByteCount(wk) > 200)
 			{
 				throw new BugDBException(ErrorCode.OverSummary);
 			}
 			// ◇詳細　2000byte以下
-			wk = row[9].ToString();
+			wk = row[BugColIndex.Detail].ToString();
 			if (sjisEnc.GetByteCount(wk) > 2000)
 			{
 				throw new BugDBException(ErrorCode.OverDetail);
 			}
 			// ◇関連バグ　64byte以下
-			wk = row[16].ToString();
+			wk = row[BugColIndex.RelationBug].ToString();
 			if (sjisEnc.GetByteCount(wk) > 64)
 			{
 				throw new BugDBException(ErrorCode.OverRelationBug);
 			}
 			// ◇原因　500byte以下
-			wk = row[19].ToString();
+			wk = row[BugColIndex.Cause].ToString();
 			if (sjisEnc.GetByteCount(wk) > 500)
 			{
 				throw new BugDBException(ErrorCode.OverCause);
 			}
 			// ◇対処内容　500byte以下
-			wk = row[20].ToString();
+			wk = row[BugColIndex.CareDetail].ToString();
 			if (sjisEnc.GetByteCount(wk) > 500)
 			{
 				throw new BugDBException(ErrorCode.OverCareDetail);
 			}
 			// ◇確認時コメント　500byte以下
-			wk = row[27].ToString();
+			wk = row[BugColIndex.CheckComment].ToString();
 			if (sjisEnc.GetByteCount(wk) > 500)
 			{
 				throw new BugDBException(ErrorCode.OverCheckComment);

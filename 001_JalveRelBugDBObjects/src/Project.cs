@@ -91,8 +91,8 @@ namespace JalveRel.BugDBObjects
 				// The placeholder uses ID -1, the same value used for "no selection" elsewhere in
 				// this class.
 				DataRow		row = resultList.NewRow();
-				row[0] = -1;
-				row[1] = "－未選択－";
+				row[PrjColIndex.ID] = -1;
+				row[PrjColIndex.Name] = "－未選択－";
 				resultList.Rows.InsertAt(row, 0);
 			}
 			return resultList;
@@ -180,7 +180,7 @@ namespace JalveRel.BugDBObjects
 			// User number -1 marks the project's own row with no real user; UpdateUserInProject
 			// copies the name from that row.
 			int[] userNo = {-1};
-			int projectID = AddProject(row[1].ToString(), userNo);
+			int projectID = AddProject(row[PrjColIndex.Name].ToString(), userNo);
 			return projectID;
 		}
 
@@ -193,7 +193,7 @@ namespace JalveRel.BugDBObjects
 		public int AddProject(DataRow row, SqlTransaction trans, SqlConnection connection)
 		{
 			int[] userNo = {-1};
-			int projectID = AddProject(row[1].ToString(), userNo, trans, connection);
+			int projectID = AddProject(row[PrjColIndex.Name].ToString(), userNo, trans, connection);
 			return projectID;
 		}
 
@@ -228,8 +228,8 @@ namespace JalveRel.BugDBObjects
 			// The project keeps its ID, its -1 row and its bugs: it is renamed, then its users are
 			// replaced, each step in its own transaction.
 			DataRow row = NewRow();
-			row[0] = projectID;
-			row[1] = projectName;
+			row[PrjColIndex.ID] = projectID;
+			row[PrjColIndex.Name] = projectName;
 			UpdateProject(row);
 			UpdateUserInProject(projectID, userNo);
 		}
@@ -257,8 +257,8 @@ namespace JalveRel.BugDBObjects
 				updateSQL.Parameters.Add("@Name", SqlDbType.VarChar);
 				updateSQL.Parameters.Add("@ID", SqlDbType.SmallInt);
 
-				updateSQL.Parameters["@Name"].Value = row[1];
-				updateSQL.Parameters["@ID"].Value = row[0];
+				updateSQL.Parameters["@Name"].Value = row[PrjColIndex.Name];
+				updateSQL.Parameters["@ID"].Value = row[PrjColIndex.ID];
 
 				// Zero rows affected means the ID was not found, which is reported as an error and
 				// rolls back.

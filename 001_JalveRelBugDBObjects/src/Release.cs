@@ -53,30 +53,30 @@ namespace JalveRel.BugDBObjects
 			// 開始時点用と終了時点の行の追加
 			DateTime	releaseDate = new DateTime(2001, 1, 1, 0, 0, 1);
 			DataRow		row = resultList.NewRow();
-			row[0] = projectID;
-			row[1] = programID;
-			row[2] = "";
-			row[3] = releaseDate;
-			row[4] = 0;
-			row[5] = "開始";
+			row[RelColIndex.ProjectID] = projectID;
+			row[RelColIndex.ProgramID] = programID;
+			row[RelColIndex.Version] = "";
+			row[RelColIndex.ReleaseDate] = releaseDate;
+			row[RelColIndex.Releaser] = 0;
+			row[RelColIndex.Comment] = "開始";
 			// The program name is copied from the first row; when the query returns no rows it
 			// stays empty.
 			if(resultList.Rows.Count > 0){
-				row[6] = resultList.Rows[0][6];
+				row[RelColIndex.ProgramName] = resultList.Rows[0][RelColIndex.ProgramName];
 			}
 			resultList.Rows.InsertAt(row, resultList.Rows.Count);
 
 			DataRow		row2 = resultList.NewRow();
-			row2[0] = projectID;
-			row2[1] = programID;
-			row2[2] = "";
-			row2[3] = System.DateTime.Now;
-			row2[4] = 0;
-			row2[5] = "終了";
+			row2[RelColIndex.ProjectID] = projectID;
+			row2[RelColIndex.ProgramID] = programID;
+			row2[RelColIndex.Version] = "";
+			row2[RelColIndex.ReleaseDate] = System.DateTime.Now;
+			row2[RelColIndex.Releaser] = 0;
+			row2[RelColIndex.Comment] = "終了";
 			// This count already includes the start row, so the end row takes the same program
 			// name.
 			if(resultList.Rows.Count > 0){
-				row2[6] = resultList.Rows[0][6];
+				row2[RelColIndex.ProgramName] = resultList.Rows[0][RelColIndex.ProgramName];
 			}
 			resultList.Rows.InsertAt(row2, 0);
 
@@ -115,12 +115,12 @@ namespace JalveRel.BugDBObjects
 				insertSQL.Parameters.Add("@Releaser", SqlDbType.Int);
 				insertSQL.Parameters.Add("@Comment", SqlDbType.VarChar);
 
-				insertSQL.Parameters["@ProjectID"].Value = row[0];
-				insertSQL.Parameters["@ProgramID"].Value = row[1];
-				insertSQL.Parameters["@Version"].Value = row[2];
-				insertSQL.Parameters["@ReleaseDate"].Value = row[3];
-				insertSQL.Parameters["@Releaser"].Value = row[4];
-				insertSQL.Parameters["@Comment"].Value = row[5];
+				insertSQL.Parameters["@ProjectID"].Value = row[RelColIndex.ProjectID];
+				insertSQL.Parameters["@ProgramID"].Value = row[RelColIndex.ProgramID];
+				insertSQL.Parameters["@Version"].Value = row[RelColIndex.Version];
+				insertSQL.Parameters["@ReleaseDate"].Value = row[RelColIndex.ReleaseDate];
+				insertSQL.Parameters["@Releaser"].Value = row[RelColIndex.Releaser];
+				insertSQL.Parameters["@Comment"].Value = row[RelColIndex.Comment];
 
 				if(insertSQL.ExecuteNonQuery() == 0){
 					throw new BugDBException(ErrorCode.InsertUser);

@@ -34,11 +34,11 @@ namespace JalveRel.BugDBObjects
 			if (bAddUnSelected)
 			{
 				DataRow row = rDataTable.NewRow();
-				row[0] = -1;
-				row[1] = "";
-				row[2] = "";
-				row[3] = "－未入力－";
-				row[4] = 0;
+				row[UsrColIndex.No] = -1;
+				row[UsrColIndex.ID] = "";
+				row[UsrColIndex.Pass] = "";
+				row[UsrColIndex.Name] = "－未入力－";
+				row[UsrColIndex.PermissionID] = 0;
 				rDataTable.Rows.InsertAt(row, 0);
 			}
 			return rDataTable;
@@ -98,13 +98,13 @@ namespace JalveRel.BugDBObjects
 			// 値のセット
 			SqlCommand sqlComm = new SqlCommand();
 			int userNo = this.GetNewUserNo(trans, connection);
-			if (row[1].ToString() == "")
+			if (row[UsrColIndex.ID].ToString() == "")
 			{
-				row[1] = this.GetNewUserID(trans, connection);
+				row[UsrColIndex.ID] = this.GetNewUserID(trans, connection);
 			}
 			else
 			{
-				row[1] = row[1].ToString();
+				row[UsrColIndex.ID] = row[UsrColIndex.ID].ToString();
 			}
 			// データチェック
 			this.ValidationData(row);
@@ -127,13 +127,13 @@ namespace JalveRel.BugDBObjects
 				sqlComm.Parameters.Add("@BugListItems", SqlDbType.VarChar);
 
 				sqlComm.Parameters["@No"].Value = userNo;
-				sqlComm.Parameters["@ID"].Value = row[1];
-				sqlComm.Parameters["@Pass"].Value = HashPassword(row[2].ToString(), null);
-				sqlComm.Parameters["@Name"].Value = row[3];
-				sqlComm.Parameters["@PermissionID"].Value = row[4];
-				sqlComm.Parameters["@PageSize"].Value = row[5];
-				sqlComm.Parameters["@NewWindow"].Value = row[6];
-				sqlComm.Parameters["@BugListItems"].Value = row[9];
+				sqlComm.Parameters["@ID"].Value = row[UsrColIndex.ID];
+				sqlComm.Parameters["@Pass"].Value = HashPassword(row[UsrColIndex.Pass].ToString(), null);
+				sqlComm.Parameters["@Name"].Value = row[UsrColIndex.Name];
+				sqlComm.Parameters["@PermissionID"].Value = row[UsrColIndex.PermissionID];
+				sqlComm.Parameters["@PageSize"].Value = row[UsrColIndex.PageSize];
+				sqlComm.Parameters["@NewWindow"].Value = row[UsrColIndex.NewWindow];
+				sqlComm.Parameters["@BugListItems"].Value = row[UsrColIndex.BugListItems];
 
 				if(sqlComm.ExecuteNonQuery() == 0)
 				{
@@ -211,23 +211,23 @@ namespace JalveRel.BugDBObjects
 				// 列の更新
 				sqlComm.CommandText = "UPDATE users\n";
 				sqlComm.CommandText += "SET user_id = @ID\n";
-				if (row[2].ToString() != "")
+				if (row[UsrColIndex.Pass].ToString() != "")
 				{
 					sqlComm.CommandText += "   ,password = @Pass\n";
 				}
 				sqlComm.CommandText += "   ,user_name = @Name\n";
 				sqlComm.CommandText += "   ,permission_id = @PermissionID\n";
 
-				if (row[5].ToString() != "")
+				if (row[UsrColIndex.PageSize].ToString() != "")
 				{
 					sqlComm.CommandText += "   ,page_size = @PageSize\n";
 				}
-				if (row[6].ToString() != "")
+				if (row[UsrColIndex.NewWindow].ToString() != "")
 				{
 					sqlComm.CommandText += "   ,new_window = @NewWindow\n";
 					sqlComm.CommandText += "   ,project_id = @ProjectID\n";
 				}
-				if (row[9].ToString() != "")
+				if (row[UsrColIndex.BugListItems].ToString() != "")
 				{
 					sqlComm.CommandText += "   ,buglist_items = @BugListItems\n";
 				}
@@ -245,15 +245,15 @@ namespace JalveRel.BugDBObjects
 				sqlComm.Parameters.Add("@ProjectID", SqlDbType.SmallInt);
 				sqlComm.Parameters.Add("@BugListItems", SqlDbType.VarChar);
 
-				sqlComm.Parameters["@No"].Value = row[0];
-				sqlComm.Parameters["@ID"].Value = row[1];
-				sqlComm.Parameters["@Pass"].Value = HashPassword(row[2].ToString(), null);
-				sqlComm.Parameters["@Name"].Value = row[3];
-				sqlComm.Parameters["@PermissionID"].Value = row[4];
-				sqlComm.Parameters["@PageSize"].Value = row[5];
-				sqlComm.Parameters["@NewWindow"].Value = row[6];
-				sqlComm.Parameters["@ProjectID"].Value = row[7];
-				sqlComm.Parameters["@BugListItems"].Value = row[9];
+				sqlComm.Parameters["@No"].Value = row[UsrColIndex.No];
+				sqlComm.Parameters["@ID"].Value = row[UsrColIndex.ID];
+				sqlComm.Parameters["@Pass"].Value = HashPassword(row[UsrColIndex.Pass].ToString(), null);
+				sqlComm.Parameters["@Name"].Value = row[UsrColIndex.Name];
+				sqlComm.Parameters["@PermissionID"].Value = row[UsrColIndex.PermissionID];
+				sqlComm.Parameters["@PageSize"].Value = row[UsrColIndex.PageSize];
+				sqlComm.Parameters["@NewWindow"].Value = row[UsrColIndex.NewWindow];
+				sqlComm.Parameters["@ProjectID"].Value = row[UsrColIndex.ProjectID];
+				sqlComm.Parameters["@BugListItems"].Value = row[UsrColIndex.BugListItems];
 
 				if(sqlComm.ExecuteNonQuery() == 0)
 				{
@@ -489,7 +489,7 @@ namespace JalveRel.BugDBObjects
 			Encoding encode = Encoding.GetEncoding(932);	// Shift-JIS
 			// ユーザ管理テーブル部分
 			// ユーザID
-			strValue = row[1].ToString();
+			strValue = row[UsrColIndex.ID].ToString();
 			if (strValue == "")
 			{
 				// ユーザIDはnullは許されない
@@ -503,7 +503,7 @@ namespace JalveRel.BugDBObjects
 			}
 
 			// ユーザネーム
-			strValue = row[3].ToString();
+			strValue = row[UsrColIndex.Name].ToString();
 			if (encode.GetByteCount(strValue) > 64)
 			{
 				// ユーザ名は32桁以内
@@ -511,7 +511,7 @@ namespace JalveRel.BugDBObjects
 			}
 
 			// ユーザパスワード
-			strValue = row[2].ToString();
+			strValue = row[UsrColIndex.Pass].ToString();
 			if (encode.GetByteCount(strValue) > 32)
 			{
 				// パスワードは32桁以内

@@ -50,7 +50,7 @@ namespace JalveRel.BugManagerSite
 			for (int i=0; i<dtbl.Rows.Count; i++)
 			{
 				drw = dtbl.Rows[i];
-				drpProgram.Items.Add(new ListItem(drw[2].ToString() + "(" + drw[3].ToString() + ")", drw[1].ToString()));
+				drpProgram.Items.Add(new ListItem(drw[PrgColIndex.Name].ToString() + "(" + drw[PrgColIndex.Memo].ToString() + ")", drw[PrgColIndex.ID].ToString()));
 			}
 			prg.CloseConnection();
 
@@ -61,7 +61,7 @@ namespace JalveRel.BugManagerSite
 			for (int i=0; i<dtbl.Rows.Count; i++)
 			{
 				drw = dtbl.Rows[i];
-				drpPriority.Items.Add(new ListItem(drw[1].ToString() + "(" + drw[2].ToString() + ")", drw[0].ToString()));
+				drpPriority.Items.Add(new ListItem(drw[PriorityColIndex.Name].ToString() + "(" + drw[PriorityColIndex.Memo].ToString() + ")", drw[PriorityColIndex.ID].ToString()));
 			}
 			pri.CloseConnection();
 
@@ -72,7 +72,7 @@ namespace JalveRel.BugManagerSite
 			for (int i=0; i<dtbl.Rows.Count; i++)
 			{
 				drw = dtbl.Rows[i];
-				drpCarer.Items.Add(new ListItem(drw[3].ToString(), drw[0].ToString()));
+				drpCarer.Items.Add(new ListItem(drw[UsrColIndex.Name].ToString(), drw[UsrColIndex.No].ToString()));
 			}
 			usr.CloseConnection();
 
@@ -81,24 +81,24 @@ namespace JalveRel.BugManagerSite
 				AttachFile af = (JalveRel.BugManagerSite.AttachFile)Context.Handler;
 
 				drw = af.BugInfo;
-				My.SetListIndex(drpProgram, drw[3].ToString());
-				txtVersion.Text = drw[6].ToString();
-				txtComponent.Text = drw[7].ToString();
-				txtSummary.Text = drw[8].ToString();
-				txtDetail.Text = drw[9].ToString();
-				My.SetListIndex(drpPriority, drw[14].ToString());
-				txtRelationBug.Text = drw[16].ToString();
-				My.SetListIndex(drpCarer, drw[17].ToString());
-				if (drw[28].ToString() != "")
+				My.SetListIndex(drpProgram, drw[BugColIndex.ProgramID].ToString());
+				txtVersion.Text = drw[BugColIndex.Version].ToString();
+				txtComponent.Text = drw[BugColIndex.Component].ToString();
+				txtSummary.Text = drw[BugColIndex.Summary].ToString();
+				txtDetail.Text = drw[BugColIndex.Detail].ToString();
+				My.SetListIndex(drpPriority, drw[BugColIndex.PriorityID].ToString());
+				txtRelationBug.Text = drw[BugColIndex.RelationBug].ToString();
+				My.SetListIndex(drpCarer, drw[BugColIndex.CarerID].ToString());
+				if (drw[BugColIndex.Deadline].ToString() != "")
 				{
-					calDeadline.SelectedDate = (System.DateTime)drw[28];
+					calDeadline.SelectedDate = (System.DateTime)drw[BugColIndex.Deadline];
 				}
 
 				dtbl = af.AttachInfo;
 				for (int i=0; i<dtbl.Rows.Count; i++)
 				{
 					drw = dtbl.Rows[i];
-					lstAttachment.Items.Add(new ListItem(drw[3].ToString(), My.AttachRow2Str(drw)));
+					lstAttachment.Items.Add(new ListItem(drw[AttachColIndex.AttachmentName].ToString(), My.AttachRow2Str(drw)));
 				}
 			}
 
@@ -170,12 +170,12 @@ namespace JalveRel.BugManagerSite
 			for (int i=0; i<lstAttachment.Items.Count; i++)
 			{
 				drw = dtblAttach.NewRow();
-				drw[0] = Session["ProjectID"];
-				drw[1] = bugid;
-				drw[3] = lstAttachment.Items[i].Text;
+				drw[AttachColIndex.ProjectID] = Session["ProjectID"];
+				drw[AttachColIndex.BugID] = bugid;
+				drw[AttachColIndex.AttachmentName] = lstAttachment.Items[i].Text;
 				DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
-				drw[4] = drwAttach[4];
-				drw[5] = drwAttach[5];
+				drw[AttachColIndex.AttachmentType] = drwAttach[AttachColIndex.AttachmentType];
+				drw[AttachColIndex.FileName] = drwAttach[AttachColIndex.FileName];
 				dtblAttach.Rows.Add(drw);
 			}
 
@@ -187,9 +187,9 @@ namespace JalveRel.BugManagerSite
 				// ファイルを削除
 				for (int i=0; i<dtblAttach.Rows.Count; i++)
 				{
-					if (dtblAttach.Rows[i][5].ToString() != "" && IsTempFile(dtblAttach.Rows[i][5].ToString()))
+					if (dtblAttach.Rows[i][AttachColIndex.FileName].ToString() != "" && IsTempFile(dtblAttach.Rows[i][AttachColIndex.FileName].ToString()))
 					{
-						System.IO.File.Delete(dtblAttach.Rows[i][5].ToString());
+						System.IO.File.Delete(dtblAttach.Rows[i][AttachColIndex.FileName].ToString());
 					}
 				}
 			}
@@ -225,7 +225,7 @@ namespace JalveRel.BugManagerSite
 			for (int i=0; i<lstAttachment.Items.Count; i++)
 			{
 				DataRow drw = My.Str2AttachRow(lstAttachment.Items[i].Value);
-				string physicalname = drw[5].ToString();
+				string physicalname = drw[AttachColIndex.FileName].ToString();
 				if (physicalname != "" && IsTempFile(physicalname))
 				{
 					System.IO.File.Delete(physicalname);
@@ -263,29 +263,29 @@ namespace JalveRel.BugManagerSite
 			{
 				JalveRel.BugDBObjects.Bug bug = new JalveRel.BugDBObjects.Bug();
 				DataRow drw = bug.NewRow();
-				drw[0] = Session["ProjectID"];
-				drw[3] = drpProgram.SelectedItem.Value;
-				drw[4] = drpProgram.SelectedItem.Text;
-				drw[6] = txtVersion.Text;
-				drw[7] = txtComponent.Text;
-				drw[8] = txtSummary.Text;
+				drw[BugColIndex.ProjectID] = Session["ProjectID"];
+				drw[BugColIndex.ProgramID] = drpProgram.SelectedItem.Value;
+				drw[BugColIndex.ProgramName] = drpProgram.SelectedItem.Text;
+				drw[BugColIndex.Version] = txtVersion.Text;
+				drw[BugColIndex.Component] = txtComponent.Text;
+				drw[BugColIndex.Summary] = txtSummary.Text;
 				if (txtDetail.Text.Length > 1000)
 				{
-					drw[9] = txtDetail.Text.Substring(0, 1000);
+					drw[BugColIndex.Detail] = txtDetail.Text.Substring(0, 1000);
 				}
 				else
 				{
-					drw[9] = txtDetail.Text;
+					drw[BugColIndex.Detail] = txtDetail.Text;
 				}
-				drw[14] = drpPriority.SelectedItem.Value;
-				drw[15] = drpPriority.SelectedItem.Text;
-				drw[16] = txtRelationBug.Text;
-				drw[17] = drpCarer.SelectedItem.Value;
-				drw[18] = drpCarer.SelectedItem.Text;
-				drw[10] = Session["UserNo"];
+				drw[BugColIndex.PriorityID] = drpPriority.SelectedItem.Value;
+				drw[BugColIndex.PriorityName] = drpPriority.SelectedItem.Text;
+				drw[BugColIndex.RelationBug] = txtRelationBug.Text;
+				drw[BugColIndex.CarerID] = drpCarer.SelectedItem.Value;
+				drw[BugColIndex.CarerName] = drpCarer.SelectedItem.Text;
+				drw[BugColIndex.FinderID] = Session["UserNo"];
 				if (calDeadline.SelectedDate != System.DateTime.MinValue)
 				{
-					drw[28] = calDeadline.SelectedDate;
+					drw[BugColIndex.Deadline] = calDeadline.SelectedDate;
 				}
 				return drw;
 			}
@@ -305,10 +305,10 @@ namespace JalveRel.BugManagerSite
 				{
 					DataRow drw;
 					drw = dtbl.NewRow();
-					drw[3] = lstAttachment.Items[i].Text;
+					drw[AttachColIndex.AttachmentName] = lstAttachment.Items[i].Text;
 					DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
-					drw[4] = drwAttach[4];
-					drw[5] = drwAttach[5];
+					drw[AttachColIndex.AttachmentType] = drwAttach[AttachColIndex.AttachmentType];
+					drw[AttachColIndex.FileName] = drwAttach[AttachColIndex.FileName];
 					dtbl.Rows.Add(drw);
 				}
 				return dtbl;

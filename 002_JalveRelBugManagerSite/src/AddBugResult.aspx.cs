@@ -4,6 +4,7 @@ using System.Data;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using JalveRel.BugDBObjects;
 
 namespace JalveRel.BugManagerSite
 {
@@ -36,41 +37,41 @@ namespace JalveRel.BugManagerSite
 			DataRow drw;
 			drw = dtbl.NewRow();
 			drw[0] = "プログラム";
-			drw[1] = drwBug[4];
+			drw[1] = drwBug[BugColIndex.ProgramName];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "バージョン";
-			drw[1] = drwBug[6];
+			drw[1] = drwBug[BugColIndex.Version];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "コンポーネント";
-			drw[1] = drwBug[7];
+			drw[1] = drwBug[BugColIndex.Component];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "要約";
-			drw[1] = drwBug[8];
+			drw[1] = drwBug[BugColIndex.Summary];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "詳細";
-			drw[1] = drwBug[9];
+			drw[1] = drwBug[BugColIndex.Detail];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "重要度";
-			drw[1] = drwBug[15];
+			drw[1] = drwBug[BugColIndex.PriorityName];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "関連バグ";
-			drw[1] = drwBug[16];
+			drw[1] = drwBug[BugColIndex.RelationBug];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "対処者";
-			drw[1] = drwBug[18];
+			drw[1] = drwBug[BugColIndex.CarerName];
 			dtbl.Rows.Add(drw);
 			drw = dtbl.NewRow();
 			drw[0] = "対処期限";
-			if (drwBug[28].ToString() != System.DateTime.MinValue.ToString())
+			if (drwBug[BugColIndex.Deadline].ToString() != System.DateTime.MinValue.ToString())
 			{
-				drw[1] = drwBug[28];
+				drw[1] = drwBug[BugColIndex.Deadline];
 			}
 			else
 			{

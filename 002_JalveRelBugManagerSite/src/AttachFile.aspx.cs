@@ -4,6 +4,7 @@ using System.Data;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using JalveRel.BugDBObjects;
 
 namespace JalveRel.BugManagerSite
 {
@@ -47,7 +48,7 @@ namespace JalveRel.BugManagerSite
 			{
 				DataRow drw;
 				drw = dtbl.Rows[i];
-				lstAttachment.Items.Add(new ListItem(drw[3].ToString(), My.AttachRow2Str(drw)));
+				lstAttachment.Items.Add(new ListItem(drw[AttachColIndex.AttachmentName].ToString(), My.AttachRow2Str(drw)));
 			}
 			lblErrMsg.Visible = false;
 		}
@@ -98,8 +99,8 @@ namespace JalveRel.BugManagerSite
 					string str =  System.IO.Path.GetFileName(filAttach.PostedFile.FileName) + " (" + filAttach.PostedFile.ContentLength/1024 + "Kbyte)";
 					JalveRel.BugDBObjects.Attachment att = new JalveRel.BugDBObjects.Attachment();
 					DataRow drw = att.NewRow();
-					drw[4] = filAttach.PostedFile.ContentType;
-					drw[5] = tmpfile;
+					drw[AttachColIndex.AttachmentType] = filAttach.PostedFile.ContentType;
+					drw[AttachColIndex.FileName] = tmpfile;
 					lstAttachment.Items.Add(new ListItem(str, My.AttachRow2Str(drw)));
 				}
 				catch (Exception ex)
@@ -155,13 +156,13 @@ namespace JalveRel.BugManagerSite
 				{
 					DataRow drw;
 					drw = dtbl.NewRow();
-					drw[0] = Session["ProjectID"];
-					drw[3] = lstAttachment.Items[i].Text;
+					drw[AttachColIndex.ProjectID] = Session["ProjectID"];
+					drw[AttachColIndex.AttachmentName] = lstAttachment.Items[i].Text;
 					DataRow drwAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
-					drw[4] = drwAttach[4];
-					drw[5] = drwAttach[5];
-					drw[1] = drwAttach[1];
-					drw[2] = drwAttach[2];
+					drw[AttachColIndex.AttachmentType] = drwAttach[AttachColIndex.AttachmentType];
+					drw[AttachColIndex.FileName] = drwAttach[AttachColIndex.FileName];
+					drw[AttachColIndex.BugID] = drwAttach[AttachColIndex.BugID];
+					drw[AttachColIndex.SeqNo] = drwAttach[AttachColIndex.SeqNo];
 					dtbl.Rows.Add(drw);
 				}
 				return dtbl;

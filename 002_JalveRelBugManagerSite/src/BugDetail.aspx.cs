@@ -63,7 +63,7 @@ namespace JalveRel.BugManagerSite {
 			dt = prInstance.GetProgramList(int.Parse(Session["ProjectID"].ToString()));
 			for (int i = 0; i < dt.Rows.Count; i++) {
 				dr = dt.Rows[i];
-				drpProgram.Items.Add(new ListItem(dr[2] + "(" + dr[3] + ")" , dr[1].ToString()));
+				drpProgram.Items.Add(new ListItem(dr[PrgColIndex.Name] + "(" + dr[PrgColIndex.Memo] + ")" , dr[PrgColIndex.ID].ToString()));
 			}
 			prInstance.CloseConnection();
 
@@ -72,7 +72,7 @@ namespace JalveRel.BugManagerSite {
 			dt = stInstance.GetStatusList();
 			for (int i = 0; i < dt.Rows.Count; i++) {
 				dr = dt.Rows[i];
-				drpStatus.Items.Add(new ListItem(dr[1] + "(" + dr[2] + ")" , dr[0].ToString()));
+				drpStatus.Items.Add(new ListItem(dr[StatColIndex.Name] + "(" + dr[StatColIndex.Memo] + ")" , dr[StatColIndex.ID].ToString()));
 			}
 			stInstance.CloseConnection();
 
@@ -81,7 +81,7 @@ namespace JalveRel.BugManagerSite {
 			dt = pInstance.GetPriorityList();
 			for (int i = 0; i < dt.Rows.Count; i++) {
 				dr = dt.Rows[i];
-				drpPriority.Items.Add(new ListItem(dr[1] + "(" + dr[2] + ")" , dr[0].ToString()));
+				drpPriority.Items.Add(new ListItem(dr[PriorityColIndex.Name] + "(" + dr[PriorityColIndex.Memo] + ")" , dr[PriorityColIndex.ID].ToString()));
 			}
 			pInstance.CloseConnection();
 
@@ -90,9 +90,9 @@ namespace JalveRel.BugManagerSite {
 			dt = uInstance.GetUserList(int.Parse(Session["ProjectID"].ToString()), true);
 			for (int i = 0; i < dt.Rows.Count; i++) {
 				dr = dt.Rows[i];
-				drpFinder.Items.Add(new ListItem(dr[3].ToString() , dr[0].ToString()));
-				drpCarer.Items.Add(new ListItem(dr[3].ToString() , dr[0].ToString()));
-				drpChecker.Items.Add(new ListItem(dr[3].ToString() , dr[0].ToString()));
+				drpFinder.Items.Add(new ListItem(dr[UsrColIndex.Name].ToString() , dr[UsrColIndex.No].ToString()));
+				drpCarer.Items.Add(new ListItem(dr[UsrColIndex.Name].ToString() , dr[UsrColIndex.No].ToString()));
+				drpChecker.Items.Add(new ListItem(dr[UsrColIndex.Name].ToString() , dr[UsrColIndex.No].ToString()));
 			}
 			uInstance.CloseConnection();
 
@@ -151,7 +151,7 @@ namespace JalveRel.BugManagerSite {
 
 				int bugID = int.Parse(Request["BugID"].ToString());
 				dr = bInstance.GetBug(int.Parse(Session["ProjectID"].ToString()), bugID);
-				dr[1] = bugID;
+				dr[BugColIndex.BugID] = bugID;
 
 				// 添付ファイルの一覧を取得
 				Attachment atInstance = new Attachment();
@@ -159,49 +159,49 @@ namespace JalveRel.BugManagerSite {
 			}
 
 
-			lblBugID.Text = dr[1].ToString();
-			if (dr[2].ToString() != "") {
-				lblFindDate.Text = ((DateTime)dr[2]).ToString("yyyy/MM/dd HH:mm:ss");
+			lblBugID.Text = dr[BugColIndex.BugID].ToString();
+			if (dr[BugColIndex.FindDate].ToString() != "") {
+				lblFindDate.Text = ((DateTime)dr[BugColIndex.FindDate]).ToString("yyyy/MM/dd HH:mm:ss");
 			}
 			
-			My.SetListIndex(drpProgram, dr[3].ToString());
-			txtVersion.Text		= dr[6].ToString();
-			txtComponent.Text	= dr[7].ToString();
-			txtSummary.Text		= dr[8].ToString();
-			txtDetail.Text		= dr[9].ToString();
-			My.SetListIndex(drpFinder, dr[10].ToString());
+			My.SetListIndex(drpProgram, dr[BugColIndex.ProgramID].ToString());
+			txtVersion.Text		= dr[BugColIndex.Version].ToString();
+			txtComponent.Text	= dr[BugColIndex.Component].ToString();
+			txtSummary.Text		= dr[BugColIndex.Summary].ToString();
+			txtDetail.Text		= dr[BugColIndex.Detail].ToString();
+			My.SetListIndex(drpFinder, dr[BugColIndex.FinderID].ToString());
 
-			My.SetListIndex(drpStatus, dr[12].ToString());
-			My.SetListIndex(drpPriority, dr[14].ToString());
-			txtRelationBug.Text	= dr[16].ToString();
-			My.SetListIndex(drpCarer, dr[17].ToString());
-			if (dr[28].ToString() != "") {
+			My.SetListIndex(drpStatus, dr[BugColIndex.StatusID].ToString());
+			My.SetListIndex(drpPriority, dr[BugColIndex.PriorityID].ToString());
+			txtRelationBug.Text	= dr[BugColIndex.RelationBug].ToString();
+			My.SetListIndex(drpCarer, dr[BugColIndex.CarerID].ToString());
+			if (dr[BugColIndex.Deadline].ToString() != "") {
 				// 対応予定日は設定されていない場合もある
-				calDeadline.SelectedDate = (DateTime)dr[28];
+				calDeadline.SelectedDate = (DateTime)dr[BugColIndex.Deadline];
 			}
-			txtCause.Text		= dr[19].ToString();
-			txtCareDetail.Text	= dr[20].ToString();
-			txtCareClocking.Text = dr[21].ToString();
-			if (dr[22].ToString() != "") {
-				lblCareDate.Text = ((System.DateTime)dr[22]).ToString("yyyy/MM/dd HH:mm:ss");
+			txtCause.Text		= dr[BugColIndex.Cause].ToString();
+			txtCareDetail.Text	= dr[BugColIndex.CareDetail].ToString();
+			txtCareClocking.Text = dr[BugColIndex.CareClocking].ToString();
+			if (dr[BugColIndex.CareDate].ToString() != "") {
+				lblCareDate.Text = ((System.DateTime)dr[BugColIndex.CareDate]).ToString("yyyy/MM/dd HH:mm:ss");
 			}
-			if (dr[23].ToString() == "1") {
+			if (dr[BugColIndex.OkFlg].ToString() == "1") {
 				rdoOK.Checked = true;
 			} else {
 				rdoNG.Checked = true;
 			}
-			My.SetListIndex(drpChecker, dr[24].ToString());
-			if (dr[26].ToString() != "") {
-				lblCheckDate.Text = ((System.DateTime)dr[26]).ToString("yyyy/MM/dd HH:mm:ss");
+			My.SetListIndex(drpChecker, dr[BugColIndex.CheckerID].ToString());
+			if (dr[BugColIndex.CheckDate].ToString() != "") {
+				lblCheckDate.Text = ((System.DateTime)dr[BugColIndex.CheckDate]).ToString("yyyy/MM/dd HH:mm:ss");
 			}
-			txtComment.Text		= dr[27].ToString();	
+			txtComment.Text		= dr[BugColIndex.CheckComment].ToString();	
 
 			// 添付ファイルの一覧を作成する。項目の表示はファイル名のみだが、
 			// 項目の値に同じ行の情報を格納する
 			for (int i = 0; i < dt.Rows.Count; i++) {
 				dr = dt.Rows[i];
 
-				lstAttachment.Items.Add(new ListItem(dr[3].ToString(), My.AttachRow2Str(dr)));
+				lstAttachment.Items.Add(new ListItem(dr[AttachColIndex.AttachmentName].ToString(), My.AttachRow2Str(dr)));
 			}
 		}
 
@@ -305,9 +305,9 @@ namespace JalveRel.BugManagerSite {
 			iProjectID = int.Parse(Session["ProjectID"].ToString());
 			iBugID = int.Parse(lblBugID.Text);
 			
-			if (dtAttach.Rows[lstAttachment.SelectedIndex][2].ToString() != "") {
+			if (dtAttach.Rows[lstAttachment.SelectedIndex][AttachColIndex.SeqNo].ToString() != "") {
 				// ファイルデータが格納されているなら新規にファイルを取得する
-				sOrgFileName = dtAttach.Rows[lstAttachment.SelectedIndex][3].ToString();
+				sOrgFileName = dtAttach.Rows[lstAttachment.SelectedIndex][AttachColIndex.AttachmentName].ToString();
 
 				string sDate = DateTime.Now.ToString("yyMMddHHmmss");
 				sFileName = Session.SessionID + "_" + sDate + "_" + GetFileName(sOrgFileName);
@@ -316,7 +316,7 @@ namespace JalveRel.BugManagerSite {
 				atInstance.GetAttachFile(iProjectID, iBugID, sOrgFileName, sFileName);
 			}else {
 				// ファイル情報が格納されているなら、そのファイルを表示する
-				sFileName = dtAttach.Rows[lstAttachment.SelectedIndex][5].ToString();
+				sFileName = dtAttach.Rows[lstAttachment.SelectedIndex][AttachColIndex.FileName].ToString();
 			}
 
 			// ダウンロード処理
@@ -345,8 +345,8 @@ namespace JalveRel.BugManagerSite {
 			DataTable dt = AttachInfo;
 			// 一時ディレクトリから一時ファイルを削除する
 			for (int i = 0; i < dt.Rows.Count; i++) {
-			if (dt.Rows[i][5].ToString() != "") {
-					File.Delete(dt.Rows[i][5].ToString());
+			if (dt.Rows[i][AttachColIndex.FileName].ToString() != "") {
+					File.Delete(dt.Rows[i][AttachColIndex.FileName].ToString());
 				}
 			}
 
@@ -422,35 +422,35 @@ namespace JalveRel.BugManagerSite {
 
 				dr = bInstance.NewRow();
 
-				dr[0] = Session["ProjectID"];
-				dr[1] = int.Parse(lblBugID.Text);
-				dr[3] = drpProgram.SelectedItem.Value;
-				dr[6] = txtVersion.Text;
-				dr[7] = txtComponent.Text;
-				dr[8] = txtSummary.Text;
-				dr[9] = txtDetail.Text;
-				dr[10] = drpFinder.SelectedItem.Value;
-				dr[12] = drpStatus.SelectedItem.Value;
-				dr[14] = drpPriority.SelectedItem.Value;
-				dr[16] = txtRelationBug.Text;
-				dr[17] = drpCarer.SelectedItem.Value;
+				dr[BugColIndex.ProjectID] = Session["ProjectID"];
+				dr[BugColIndex.BugID] = int.Parse(lblBugID.Text);
+				dr[BugColIndex.ProgramID] = drpProgram.SelectedItem.Value;
+				dr[BugColIndex.Version] = txtVersion.Text;
+				dr[BugColIndex.Component] = txtComponent.Text;
+				dr[BugColIndex.Summary] = txtSummary.Text;
+				dr[BugColIndex.Detail] = txtDetail.Text;
+				dr[BugColIndex.FinderID] = drpFinder.SelectedItem.Value;
+				dr[BugColIndex.StatusID] = drpStatus.SelectedItem.Value;
+				dr[BugColIndex.PriorityID] = drpPriority.SelectedItem.Value;
+				dr[BugColIndex.RelationBug] = txtRelationBug.Text;
+				dr[BugColIndex.CarerID] = drpCarer.SelectedItem.Value;
 				
 				if (calDeadline.SelectedDate != DateTime.MinValue) {
-					dr[28] = calDeadline.SelectedDate;
+					dr[BugColIndex.Deadline] = calDeadline.SelectedDate;
 				}
 
-				dr[19] = txtCause.Text;
-				dr[20] = txtCareDetail.Text;
+				dr[BugColIndex.Cause] = txtCause.Text;
+				dr[BugColIndex.CareDetail] = txtCareDetail.Text;
 				if (txtCareClocking.Text != "") {
-					dr[21] = txtCareClocking.Text;
+					dr[BugColIndex.CareClocking] = txtCareClocking.Text;
 				}
 				if (rdoOK.Checked) {
-					dr[23] = '1';
+					dr[BugColIndex.OkFlg] = '1';
 				} else {
-					dr[23] = '0';
+					dr[BugColIndex.OkFlg] = '0';
 				}
-				dr[24] = drpChecker.SelectedItem.Value;
-				dr[27] = txtComment.Text;
+				dr[BugColIndex.CheckerID] = drpChecker.SelectedItem.Value;
+				dr[BugColIndex.CheckComment] = txtComment.Text;
 
 				return dr;
 			}
@@ -468,18 +468,18 @@ namespace JalveRel.BugManagerSite {
 				// 追加する添付ファイル
 				for (int i = 0; i < lstAttachment.Items.Count; i++) {
 					DataRow dr = dt.NewRow();
-					dr[0] = Session["ProjectID"];
-					dr[3] = lstAttachment.Items[i].Text;
+					dr[AttachColIndex.ProjectID] = Session["ProjectID"];
+					dr[AttachColIndex.AttachmentName] = lstAttachment.Items[i].Text;
 
 					// DBから取得していなければ新規で追加された添付ファイルだけど、
 					// これは既にファイルの内容を持っているので、AttachRowのDetailを元に格納する
 					DataRow drAttach = My.Str2AttachRow(lstAttachment.Items[i].Value);
 					
-					dr[4] = drAttach[4];// データタイプを格納
-					dr[5] = drAttach[5];// ファイル名を格納
+					dr[AttachColIndex.AttachmentType] = drAttach[AttachColIndex.AttachmentType];// データタイプを格納
+					dr[AttachColIndex.FileName] = drAttach[AttachColIndex.FileName];// ファイル名を格納
 
-					dr[1] = lblBugID.Text;
-					dr[2] = drAttach[2];
+					dr[AttachColIndex.BugID] = lblBugID.Text;
+					dr[AttachColIndex.SeqNo] = drAttach[AttachColIndex.SeqNo];
 					dt.Rows.Add(dr);
 				}
 				return dt;

@@ -20,7 +20,7 @@ namespace JalveRel.BugManagerSite {
 			DataTable dt = prInstance.GetProgramList(int.Parse(Session["ProjectID"].ToString()));
 			for (int i = 0; i < dt.Rows.Count; i++) {
 				DataRow dr = dt.Rows[i];
-				drpProgram.Items.Add(new ListItem(dr[2] + "(" + dr[3] + ")" , dr[1].ToString()));
+				drpProgram.Items.Add(new ListItem(dr[PrgColIndex.Name] + "(" + dr[PrgColIndex.Memo] + ")" , dr[PrgColIndex.ID].ToString()));
 			}
 			prInstance.CloseConnection();
 			Session["Graph"] = -1;

@@ -40,7 +40,7 @@ namespace JalveRel.BugManagerSite {
 			DataRow	dr;
 			for (i = 0; i < dt.Rows.Count; i++) {
 				dr = dt.Rows[i];
-				drpProject.Items.Add(new ListItem(dr[1].ToString(), dr[0].ToString()));
+				drpProject.Items.Add(new ListItem(dr[PrjColIndex.Name].ToString(), dr[PrjColIndex.ID].ToString()));
 			}
 			p.CloseConnection();
 			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);

@@ -58,7 +58,7 @@ namespace JalveRel.BugManagerSite
 			for(int i=0; i<tbl.Rows.Count; i++)
 			{
 				DataRow row = tbl.Rows[i];
-				drpProject.Items.Add(new ListItem(row[1].ToString(), row[0].ToString()));
+				drpProject.Items.Add(new ListItem(row[PrjColIndex.Name].ToString(), row[PrjColIndex.ID].ToString()));
 			}
 			p.CloseConnection();
 		}
@@ -79,9 +79,9 @@ namespace JalveRel.BugManagerSite
 				Session["ProjectID"] = key;
 				Session["UserNo"] = userNo;
 
-				Session["PageSize"] = userInfo[5];
-				Session["NewWindows"] = userInfo[6];
-				Session["BugListItems"] = userInfo[9];
+				Session["PageSize"] = userInfo[UsrColIndex.PageSize];
+				Session["NewWindows"] = userInfo[UsrColIndex.NewWindow];
+				Session["BugListItems"] = userInfo[UsrColIndex.BugListItems];
 				
 				if(key == -1)	// 管理者はメニューに行かないで直接登録ページへ。
 				{

@@ -53,7 +53,7 @@ namespace JalveRel.BugManagerSite
 					DataRow aRow = dt.Rows[r];
 					// Column 1 is shown as the text and column 0 becomes the value, which
 					// drpProject_SelectedIndexChanged parses as the project ID.
-					drpProject.Items.Add(new ListItem(aRow[1].ToString(), aRow[0].ToString()));
+					drpProject.Items.Add(new ListItem(aRow[PrjColIndex.Name].ToString(), aRow[PrjColIndex.ID].ToString()));
 				}
                 My.SetListIndex(drpProject, Session["ProjectID"].ToString());
 			}

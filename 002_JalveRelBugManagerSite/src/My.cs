@@ -67,31 +67,31 @@ namespace JalveRel.BugManagerSite
 			int fNameLen = int.Parse(val.Substring(0, 3));
 			int linkLen =  int.Parse(val.Substring(3, 3));
 
-			row[4] = val.Substring(6, fNameLen);
-			row[5] = val.Substring(6+fNameLen, linkLen);
+			row[AttachColIndex.AttachmentType] = val.Substring(6, fNameLen);
+			row[AttachColIndex.FileName] = val.Substring(6+fNameLen, linkLen);
 			if(linkLen == 0)
 			{
-				row[0] = val.Substring(6+fNameLen+linkLen, 3);
-				row[1] = val.Substring(6+fNameLen+linkLen+3, 6);
-				row[2] = val.Substring(6+fNameLen+linkLen+9, 3);
+				row[AttachColIndex.ProjectID] = val.Substring(6+fNameLen+linkLen, 3);
+				row[AttachColIndex.BugID] = val.Substring(6+fNameLen+linkLen+3, 6);
+				row[AttachColIndex.SeqNo] = val.Substring(6+fNameLen+linkLen+9, 3);
 			}
 			return row;
 		}
 
 		public static string AttachRow2Str(DataRow row)
 		{
-			string rtnStr = row[4].ToString().Length.ToString("d3");
-			rtnStr += row[5].ToString().Length.ToString("d3");
-			rtnStr += row[4].ToString();
-			rtnStr += row[5].ToString();
+			string rtnStr = row[AttachColIndex.AttachmentType].ToString().Length.ToString("d3");
+			rtnStr += row[AttachColIndex.FileName].ToString().Length.ToString("d3");
+			rtnStr += row[AttachColIndex.AttachmentType].ToString();
+			rtnStr += row[AttachColIndex.FileName].ToString();
 
-			if(row[2].ToString() != "")
+			if(row[AttachColIndex.SeqNo].ToString() != "")
 			{
-				int tmp = int.Parse(row[0].ToString());
+				int tmp = int.Parse(row[AttachColIndex.ProjectID].ToString());
 				rtnStr += tmp.ToString("d3");
-				tmp = int.Parse(row[1].ToString());
+				tmp = int.Parse(row[AttachColIndex.BugID].ToString());
 				rtnStr += tmp.ToString("d6");
-				tmp = int.Parse(row[2].ToString());
+				tmp = int.Parse(row[AttachColIndex.SeqNo].ToString());
 				rtnStr += tmp.ToString("d3");
 			}
 			return rtnStr;

@@ -31,8 +31,8 @@ namespace JalveRel.BugManagerSite
 			{
 				DataRow row = tbl.Rows[i];
 				// コントロールに対し、権限制限をかける。
-				SetButtonEnabled(targetPage.Controls, row[2].ToString(),
-					int.Parse(row[7].ToString()));
+				SetButtonEnabled(targetPage.Controls, row[PmsDetailColIndex.CtrlID].ToString(),
+					int.Parse(row[PmsDetailColIndex.Enabled].ToString()));
 			}
 		}
 

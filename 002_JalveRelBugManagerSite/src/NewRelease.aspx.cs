@@ -40,8 +40,8 @@ namespace JalveRel.BugManagerSite
             for (i=0;i<ProgramList.Rows.Count;i++)
             {
                 listRow = ProgramList.Rows[i];
-                drpProgram.Items.Add( new ListItem(listRow[2].ToString() + "(" + listRow[3].ToString() + ")" ,
-                        listRow[1].ToString() ));
+                drpProgram.Items.Add( new ListItem(listRow[PrgColIndex.Name].ToString() + "(" + listRow[PrgColIndex.Memo].ToString() + ")" ,
+                        listRow[PrgColIndex.ID].ToString() ));
             }
             Prg.CloseConnection();
 			MyPage.SetPermission(Int32.Parse(Session["UserNo"].ToString()), this);
@@ -105,15 +105,15 @@ namespace JalveRel.BugManagerSite
 
             Release rel = new Release();
             DataRow daRow = rel.NewRow();
-            daRow[0] = Session["ProjectID"];
-            daRow[1] = drpProgram.SelectedItem.Value;
-            daRow[2] = this.txtVersion.Text;
-            daRow[3] = System.DateTime.Now;   
-            daRow[4] = Session["UserNo"];
+            daRow[RelColIndex.ProjectID] = Session["ProjectID"];
+            daRow[RelColIndex.ProgramID] = drpProgram.SelectedItem.Value;
+            daRow[RelColIndex.Version] = this.txtVersion.Text;
+            daRow[RelColIndex.ReleaseDate] = System.DateTime.Now;   
+            daRow[RelColIndex.Releaser] = Session["UserNo"];
             if( txtComment.Text.Length > 100 )
-                daRow[5] =  txtComment.Text.Substring(0,100);
+                daRow[RelColIndex.Comment] =  txtComment.Text.Substring(0,100);
             else
-                daRow[5] =  txtComment.Text;
+                daRow[RelColIndex.Comment] =  txtComment.Text;
             try
             {
                 rel.AddRelease(daRow); 

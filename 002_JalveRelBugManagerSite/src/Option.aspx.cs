@@ -62,11 +62,11 @@ namespace JalveRel.BugManagerSite
             User usr = new User();
             Int32 usrNo = Int32.Parse( this.Session["UserNo"].ToString());        
             DataRow userRow = usr.GetUserInfo(usrNo);
-            userRow[5] = drpPageSize.SelectedItem.Value;     // ページ行数
+            userRow[UsrColIndex.PageSize] = drpPageSize.SelectedItem.Value;     // ページ行数
             if (chkNewWindow.Checked)                        //  新規ウィンドウ
-                userRow[6] = "1";
+                userRow[UsrColIndex.NewWindow] = "1";
             else
-                userRow[6] = "0";
+                userRow[UsrColIndex.NewWindow] = "0";
             if (txtPass1.Text + txtPass2.Text != "")
             {
                 if (txtPass1.Text != txtPass2.Text)
@@ -75,15 +75,15 @@ namespace JalveRel.BugManagerSite
                     this.lblErrMsg.Visible = true;       
                     return;
                 }
-                userRow[2] = txtPass1.Text;                  // パスワード
+                userRow[UsrColIndex.Pass] = txtPass1.Text;                  // パスワード
             }
-            userRow[9] = Session["BugListItems"];          //  バグ一覧表示項目
+            userRow[UsrColIndex.BugListItems] = Session["BugListItems"];          //  バグ一覧表示項目
 
             usr.UpdateUser(userRow);
 
             // セッションの更新
-            Session["PageSize"] = userRow[5];     
-            Session["NewWindows"] =  userRow[6];      
+            Session["PageSize"] = userRow[UsrColIndex.PageSize];     
+            Session["NewWindows"] =  userRow[UsrColIndex.NewWindow];      
             this.btnClear_Click(sender, e);
 
             this.lblErrMsg.Text = "登録しました。";       
@@ -95,8 +95,8 @@ namespace JalveRel.BugManagerSite
             User usr = new User();
             Int32 usrNo = Int32.Parse( this.Session["UserNo"].ToString());        
             DataRow userRow = usr.GetUserInfo(usrNo);
-            My.SetListIndex(drpPageSize , userRow[5].ToString());
-            if (userRow[6].ToString() == "1")                  // 新規ウィンドウ
+            My.SetListIndex(drpPageSize , userRow[UsrColIndex.PageSize].ToString());
+            if (userRow[UsrColIndex.NewWindow].ToString() == "1")                  // 新規ウィンドウ
                 chkNewWindow.Checked = true;
             else
                 chkNewWindow.Checked = false;

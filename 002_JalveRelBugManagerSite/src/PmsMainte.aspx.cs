@@ -75,7 +75,7 @@ namespace JalveRel.BugManagerSite
             DataTable pmsTbl = pms.GetPmsHead(pmsID);
             if (pmsTbl.Rows.Count > 0)
             {
-                this.txtPmsName.Text = pmsTbl.Rows[0][1].ToString();
+                this.txtPmsName.Text = pmsTbl.Rows[0][PmsHeadColIndex.PermissionName].ToString();
             }
             else
                 this.txtPmsName.Text = "";
@@ -91,11 +91,11 @@ namespace JalveRel.BugManagerSite
             this.lblErrMsg.Visible = true;       
             for (Int32 i=0;i<this.dlstPms.Items.Count;i++)
             {
-                datRow[1] = this.txtPmsName.Text;
-                datRow[0] = Int32.Parse(drpPmsID.SelectedItem.ToString());
-                datRow[2] = dlstPms.DataKeys[i].ToString();
+                datRow[PmsHeadColIndex.PermissionName] = this.txtPmsName.Text;
+                datRow[PmsHeadColIndex.PermissionID] = Int32.Parse(drpPmsID.SelectedItem.ToString());
+                datRow[PmsHeadColIndex.FormID] = dlstPms.DataKeys[i].ToString();
                 RadioButtonList rdoPermission = (RadioButtonList)this.dlstPms.Items[i].FindControl("rdoPermission");
-                datRow[4] = rdoPermission.SelectedIndex;
+                datRow[PmsHeadColIndex.Enabled] = rdoPermission.SelectedIndex;
                 try
                 {
                     pms.UpdatePms(datRow);

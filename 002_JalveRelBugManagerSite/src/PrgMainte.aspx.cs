@@ -63,9 +63,9 @@ namespace JalveRel.BugManagerSite
         {
             Program prg = new Program();
             DataRow prgRow = prg.NewRow(); 
-            prgRow[0] = Int32.Parse(Session["ProjectID"].ToString());
-            prgRow[2] = "プログラム名";
-            prgRow[3] = "プログラム説明";
+            prgRow[PrgColIndex.ProjectID] = Int32.Parse(Session["ProjectID"].ToString());
+            prgRow[PrgColIndex.Name] = "プログラム名";
+            prgRow[PrgColIndex.Memo] = "プログラム説明";
             prg.AddProgram(prgRow);
             dlstProgram.EditItemIndex = dlstProgram.Items.Count ;
             DataTable prgTbl = prg.GetProgramList(Int32.Parse(this.Session["ProjectID"].ToString()),0);
@@ -142,10 +142,10 @@ namespace JalveRel.BugManagerSite
                 Program prg = new Program();
 
                 DataRow prgRow = prg.NewRow();
-                prgRow[0] = Int32.Parse(Session["ProjectID"].ToString());
-                prgRow[1] = prgId;
-                prgRow[2] = txtPrgName.Text;
-                prgRow[3] = txtPrgMemo.Text;
+                prgRow[PrgColIndex.ProjectID] = Int32.Parse(Session["ProjectID"].ToString());
+                prgRow[PrgColIndex.ID] = prgId;
+                prgRow[PrgColIndex.Name] = txtPrgName.Text;
+                prgRow[PrgColIndex.Memo] = txtPrgMemo.Text;
                 prg.UpdateProgram(prgRow);
 
                 DataTable prgTbl = prg.GetProgramList( Int32.Parse(Session["ProjectID"].ToString()));

@@ -123,7 +123,7 @@ namespace JalveRel.BugManagerSite
         {
             Project prj = new Project();
             DataRow prjRow = prj.NewRow();
-            prjRow[0] = dlstProject.DataKeys[e.Item.ItemIndex].ToString() ;
+            prjRow[PrjColIndex.ID] = dlstProject.DataKeys[e.Item.ItemIndex].ToString() ;
             TextBox txtPrjName = (TextBox)e.Item.FindControl("txtProjectName");
             string Msg="";
             if( txtPrjName.Text == "" )
@@ -139,7 +139,7 @@ namespace JalveRel.BugManagerSite
                lblErrMsg.Visible = true;
                return;
             }
-            prjRow[1] = txtPrjName.Text;
+            prjRow[PrjColIndex.Name] = txtPrjName.Text;
             prj.UpdateProject(prjRow);
 
             this.dlstProject.SelectedIndex = -1;
@@ -175,7 +175,7 @@ namespace JalveRel.BugManagerSite
         {
             Project prj = new Project();
             DataRow prjRow = prj.NewRow();
-            prjRow[1] = "新しいプロジェクト";
+            prjRow[PrjColIndex.Name] = "新しいプロジェクト";
             prj.AddProject(prjRow);
             DataTable prjTbl = prj.GetProjectList(0);
             this.dlstProject.SelectedIndex = -1;

@@ -37,7 +37,7 @@ namespace JalveRel.BugManagerSite
 				DataRow dr = dtProject.Rows[i];
 				
 				// リストボックス(プロジェクト)
-				lstProject.Items.Add(new ListItem(dr[1].ToString(), dr[0].ToString()));
+				lstProject.Items.Add(new ListItem(dr[PrjColIndex.Name].ToString(), dr[PrjColIndex.ID].ToString()));
 			}
 			cProject.CloseConnection();
 
@@ -50,7 +50,7 @@ namespace JalveRel.BugManagerSite
 			for ( int row=0; row<dtProject.Rows.Count; row++ )
 			{
 				// リストボックス(プロジェクト)
-				My.SetListIndex(lstProject, dtProject.Rows[row][0].ToString());
+				My.SetListIndex(lstProject, dtProject.Rows[row][PrjColIndex.ID].ToString());
 			}
 
 		}

@@ -47,7 +47,7 @@ namespace JalveRel.BugManagerSite
 				DataRow dr = dtProg.Rows[i];
 				
 				// リストボックス(プログラム)に加えます。
-				drpProgram.Items.Add( new ListItem(dr[2].ToString() + "(" + dr[3].ToString() + ")", dr[1].ToString() ) );
+				drpProgram.Items.Add( new ListItem(dr[PrgColIndex.Name].ToString() + "(" + dr[PrgColIndex.Memo].ToString() + ")", dr[PrgColIndex.ID].ToString() ) );
 			}
 			cProg.CloseConnection();
 

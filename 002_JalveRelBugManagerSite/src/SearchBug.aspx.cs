@@ -70,7 +70,7 @@ namespace JalveRel.BugManagerSite
 				dr = dt.Rows[row];
 				
 				// リストボックス(プログラム)に加えます。
-				drpProgram.Items.Add(new ListItem(dr[2].ToString() + "(" + dr[3].ToString() + ")", dr[1].ToString()));
+				drpProgram.Items.Add(new ListItem(dr[PrgColIndex.Name].ToString() + "(" + dr[PrgColIndex.Memo].ToString() + ")", dr[PrgColIndex.ID].ToString()));
 			}
 			cProgram.CloseConnection();
 
@@ -82,7 +82,7 @@ namespace JalveRel.BugManagerSite
 			{
 				dr = dt.Rows[row];
 
-				lstStatus.Items.Add(new ListItem(dr[1].ToString() + "(" + dr[2].ToString() + ")", dr[0].ToString()));
+				lstStatus.Items.Add(new ListItem(dr[StatColIndex.Name].ToString() + "(" + dr[StatColIndex.Memo].ToString() + ")", dr[StatColIndex.ID].ToString()));
 			}
 			cStatus.CloseConnection();
 
@@ -94,7 +94,7 @@ namespace JalveRel.BugManagerSite
 			{
 				dr = dt.Rows[row];
 
-				lstPriority.Items.Add(new ListItem(dr[1].ToString() + "(" + dr[2].ToString() + ")", dr[0].ToString()));
+				lstPriority.Items.Add(new ListItem(dr[PriorityColIndex.Name].ToString() + "(" + dr[PriorityColIndex.Memo].ToString() + ")", dr[PriorityColIndex.ID].ToString()));
 			}
 			cPriority.CloseConnection();
 
@@ -106,7 +106,7 @@ namespace JalveRel.BugManagerSite
 			{
 				dr = dt.Rows[row];
 
-				drpCarer.Items.Add(new ListItem(dr[3].ToString(), dr[0].ToString()));
+				drpCarer.Items.Add(new ListItem(dr[UsrColIndex.Name].ToString(), dr[UsrColIndex.No].ToString()));
 			}
 			cUser.CloseConnection();
 			

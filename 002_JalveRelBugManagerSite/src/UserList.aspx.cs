@@ -36,8 +36,8 @@ namespace JalveRel.BugManagerSite
 			{
 				DataRow row = tbl.Rows[i];
 				lstUsers.Items.Add(new ListItem(
-					row[1].ToString() + "(" + row[3].ToString() + ")",
-					row[0].ToString()));
+					row[UsrColIndex.ID].ToString() + "(" + row[UsrColIndex.Name].ToString() + ")",
+					row[UsrColIndex.No].ToString()));
 			}
 			u.CloseConnection();
 
@@ -48,7 +48,7 @@ namespace JalveRel.BugManagerSite
 			tbl = p.GetUserListByPrj(int.Parse(lblProjectID.Text));
 			for(int i=0; i<tbl.Rows.Count; i++)
 			{
-				My.SetListIndex(lstUsers, tbl.Rows[i][0].ToString());
+				My.SetListIndex(lstUsers, tbl.Rows[i][UsrColIndex.No].ToString());
 			}
 
 			MyPage.SetPermission(int.Parse(Session["UserNo"].ToString()), this);

@@ -154,19 +154,19 @@ namespace JalveRel.BugManagerSite
 		{
 			User u = new User();
 			DataRow row = u.NewRow();
-			row[0] = (int)dlstUser.DataKeys[e.Item.ItemIndex];
+			row[UsrColIndex.No] = (int)dlstUser.DataKeys[e.Item.ItemIndex];
 
 			// 各項目を入力された値に更新する
 			TextBox txtObj = (TextBox)e.Item.FindControl("txtUserID");
-			row[1] = txtObj.Text;
+			row[UsrColIndex.ID] = txtObj.Text;
 			txtObj = (TextBox)e.Item.FindControl("txtUserName");
-			row[3] = txtObj.Text;
+			row[UsrColIndex.Name] = txtObj.Text;
 			DropDownList drpObj = (DropDownList)e.Item.FindControl("drpPermission");
-			row[4] = int.Parse(drpObj.Items[drpObj.SelectedIndex].Value);
+			row[UsrColIndex.PermissionID] = int.Parse(drpObj.Items[drpObj.SelectedIndex].Value);
 			txtObj = (TextBox)e.Item.FindControl("txtPass");
-			row[2] = txtObj.Text;
+			row[UsrColIndex.Pass] = txtObj.Text;
 			txtObj = (TextBox)e.Item.FindControl("txtRePass");
-			if(row[2].ToString() != txtObj.Text)
+			if(row[UsrColIndex.Pass].ToString() != txtObj.Text)
 			{
 				lblErrMsg.Text = "パスワード１と２が異なります。";
 				lblErrMsg.Visible = true;
@@ -237,12 +237,12 @@ namespace JalveRel.BugManagerSite
 		{
 			User u = new User();
 			DataRow row = u.NewRow();
-			row[1] = "";
-			row[2] = "";
-			row[3] = "新しいユーザー";
-			row[5] = "10";
-			row[6] = "0";
-			row[9] = "1,2,3,4,5,6,7,8";
+			row[UsrColIndex.ID] = "";
+			row[UsrColIndex.Pass] = "";
+			row[UsrColIndex.Name] = "新しいユーザー";
+			row[UsrColIndex.PageSize] = "10";
+			row[UsrColIndex.NewWindow] = "0";
+			row[UsrColIndex.BugListItems] = "1,2,3,4,5,6,7,8";
 			u.AddUser(row);
 			DataTable tbl = u.GetUserList();
 
