@@ -46,8 +46,8 @@ namespace JalveRel.BugManagerSite
 			// Logout_Click clears them so the next load rebuilds them.
 			if (drpProject.Items.Count == 0)
 			{
-				Project oPrg = new Project();
-				DataTable dt = oPrg.GetProjectListByUser((int)Session["UserNo"]);
+				Project oPrj = new Project();
+				DataTable dt = oPrj.GetProjectListByUser((int)Session["UserNo"]);
 				for (int r=0; r<dt.Rows.Count; r ++)
 				{
 					DataRow aRow = dt.Rows[r];
